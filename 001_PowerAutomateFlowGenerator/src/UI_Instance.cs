@@ -1,0 +1,23 @@
+using Azure.Identity;
+using Azure.Security.KeyVault.Secrets;
+using DevExpress.Xpf.Core;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PowerAutomateFlowGenerator
+{
+    /// <summary>
+    /// Both button properties must be assigned before SomeMethod is called, or it throws
+    /// NullReferenceException.
+    /// </summary>
+    public class UI_Instance
+    {
+        public Button btn_EditUser { get; set; }
+        public Button btn_DeleteUser { get; set; }
+        public void SomeMethod()
+        {
+            btn_EditUser.IsEnabled = false;
+            btn_DeleteUser.IsEnabled = false;
+        }
+    }
+}
