@@ -18,6 +18,7 @@ using TabularEditor.TOMWrapper;
 using TabularEditor.BestPracticeAnalyzer;
 using Table = iText.Layout.Element.Table;
 using TextAlignment = iText.Layout.Properties.TextAlignment;
+using CheckBox = System.Windows.Controls.CheckBox;
 
 
 namespace PowerAutomateFlowGenerator
@@ -299,7 +300,7 @@ namespace PowerAutomateFlowGenerator
                 if (add)
                 {
                     // Get all items from Backup where SeverityId matches
-                    var itemsToAdd = passedCases_Backup.Where(item => item.SeverityId == severityId).ToList();
+                    var itemsToAdd = passedCases_Backup.Where(item => item.Severity == severityId).ToList();
 
                     // Add new items if there are any
                     foreach (var item in itemsToAdd)
@@ -313,11 +314,11 @@ namespace PowerAutomateFlowGenerator
                     foreach (var category in failedCases)
                     {
                         // Filter models with the matching SeverityId
-                        var rulesToAdd = category.Rules.Where(rule => rule.FailedModels.Where(item => item.SeverityID == severityId).ToList().Any()).ToList();
+                        var rulesToAdd = category.Rules.Where(rule => rule.FailedModels.Where(item => item.Sevirity == severityId).ToList().Any()).ToList();
                         //if no rules in category, skip to next category
                         foreach (var rule in rulesToAdd)
                         {
-                            var failedItemsToAdd = rule.FailedModels.Where(item => item.SeverityID == severityId).ToList();
+                            var failedItemsToAdd = rule.FailedModels.Where(item => item.Sevirity == severityId).ToList();
                             if (failedItemsToAdd.Any())
                             {
                                 // Find or create a matching category in failedCases_Duplicate
@@ -370,7 +371,7 @@ namespace PowerAutomateFlowGenerator
                 else
                 {
                     // Remove items from Duplicate where SeverityId matches severityId
-                    passedCases_Duplicate.RemoveAll(item => item.SeverityId == severityId);
+                    passedCases_Duplicate.RemoveAll(item => item.Severity == severityId);
 
                     // Iterate over a copy of failedCases_Duplicate to avoid modifying collection during iteration
                     foreach (var category in failedCases_Duplicate.ToList())
@@ -378,7 +379,7 @@ namespace PowerAutomateFlowGenerator
                         foreach (var rule in category.Rules.ToList())
                         {
                             var itemsToKeep = rule.FailedModels
-                                                .Where(failedcase => failedcase.SeverityID != severityId)
+                                                .Where(failedcase => failedcase.Sevirity != severityId)
                                                 .ToList();
 
                             if (itemsToKeep.Any())

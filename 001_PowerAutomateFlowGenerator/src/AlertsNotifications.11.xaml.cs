@@ -83,15 +83,15 @@ namespace PowerAutomateFlowGenerator
                     Credentials credential_Details = new Credentials();
                     credential_Details.Name =  App.CommonService.EncryptString(name);
                     credential_Details.Email =  App.CommonService.EncryptString(email);
-                    credential_Details.TenantID =  App.CommonService.EncryptString(this.TenantID);
-                    credential_Details.ClientID =  App.CommonService.EncryptString(this.ClientID);
-                    credential_Details.ClientSecret =  App.CommonService.EncryptString(this.ClientSecret);
+                    credential_Details.TenantID =  App.CommonService.EncryptString(TenantID);
+                    credential_Details.ClientID =  App.CommonService.EncryptString(ClientID);
+                    credential_Details.ClientSecret =  App.CommonService.EncryptString(ClientSecret);
 
-                    credential_Details.SMTPHost = App.CommonService.EncryptString(this.smtpHost);
-                    credential_Details.SMTPPassword = App.CommonService.EncryptString(this.smtpPassword);
-                    credential_Details.SMTPUsername = App.CommonService.EncryptString(this.smtpUsername);
-                    credential_Details.SMTPPort = App.CommonService.EncryptString(this.smtpPort.ToString());
-                    credential_Details.GatewayThreshold = App.CommonService.EncryptString(this.GatewayThreshold.ToString());
+                    credential_Details.SMTPHost = App.CommonService.EncryptString(smtpHost);
+                    credential_Details.SMTPPassword = App.CommonService.EncryptString(smtpPassword);
+                    credential_Details.SMTPUsername = App.CommonService.EncryptString(smtpUsername);
+                    credential_Details.SMTPPort = App.CommonService.EncryptString(smtpPort.ToString());
+                    credential_Details.GatewayThreshold = App.CommonService.EncryptString(GatewayThreshold.ToString());
 
                     // LoggedInUserIsAdmin was set during StartHttpListener, before this point. The
                     // admin tab follows whatever that role lookup left behind.
@@ -432,7 +432,7 @@ namespace PowerAutomateFlowGenerator
         {
             try
             {
-                string GraphaccessToken = await GetAccessTokenAsync1();
+                string GraphaccessToken = await GetAccessTokenAsync();
                 LoggedInUserEmailId = await GetLoggedinEmail();
 
                 //Find The Role
@@ -844,14 +844,14 @@ namespace PowerAutomateFlowGenerator
                 {
                     Credentials credentials = new Credentials
                     {
-                        ClientID = this.ClientID,
-                        TenantID = this.TenantID,
-                        ClientSecret = this.ClientSecret,
-                        SMTPHost = this.smtpHost,
-                        SMTPPort = this.smtpPort.ToString(),
-                        SMTPPassword = this.smtpPassword,
-                        SMTPUsername = this.smtpUsername,
-                        GatewayThreshold = this.GatewayThreshold.ToString()
+                        ClientID = ClientID,
+                        TenantID = TenantID,
+                        ClientSecret = ClientSecret,
+                        SMTPHost = smtpHost,
+                        SMTPPort = smtpPort.ToString(),
+                        SMTPPassword = smtpPassword,
+                        SMTPUsername = smtpUsername,
+                        GatewayThreshold = GatewayThreshold.ToString()
                     };
                     await ValidateUser(credentials);
                     if (isAuthenticated)

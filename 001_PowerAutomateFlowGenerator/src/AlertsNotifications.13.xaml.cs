@@ -1,7 +1,5 @@
 using DevExpress.Xpf.Grid;
 using Microsoft.Identity.Client;
-using iText.Kernel.Pdf;
-using iText.Layout.Element;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using PowerAutomateFlowGenerator.Helpers;
@@ -18,7 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using TabularEditor.BestPracticeAnalyzer;
-using iText.Layout;
 using PdfBrush = System.Drawing.Brush;
 using PdfFont = System.Drawing.Font;
 using PdfPoint = System.Drawing.Point;

@@ -19,6 +19,7 @@ using System.Windows.Media;
 using System.Globalization;
 using System.Linq.Expressions;
 using static PowerAutomateFlowGenerator.LoginMain;
+using CheckBox = System.Windows.Controls.CheckBox;
 
 namespace PowerAutomateFlowGenerator
 {

@@ -19,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static PowerAutomateFlowGenerator.Models.DefaultSettings.DefaultSettingsModel;
 
 namespace PowerAutomateFlowGenerator
 {

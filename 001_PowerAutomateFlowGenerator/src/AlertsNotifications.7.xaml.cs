@@ -1,9 +1,7 @@
-using DevExpress.Xpf.Editors.Internal;
 using DevExpress.Xpf.Grid;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PowerAutomateFlowGenerator.Controls;
 using PowerAutomateFlowGenerator.Helpers;
 using PowerAutomateFlowGenerator.Models;
 using System;
@@ -23,7 +21,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
-using static TabularEditor.TOMWrapper.Utils.TraceEventCollector;
 using Application = System.Windows.Application;
 using Window = System.Windows.Window;
 

@@ -3,8 +3,6 @@ using DevExpress.Xpf.Gauges;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PowerAutomateFlowGenerator.Models;
-using PowerAutomateFlowGenerator.MySettings;
-using PowerAutomateFlowGenerator.Scripts;
 using PowerAutomateFlowGenerator.Services;
 using TabularEditor.BestPracticeAnalyzer;
 using TabularEditor.TOMWrapper;
@@ -13,17 +11,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using PowerAutomateFlowGenerator.Models.ContainerModel;
 using Newtonsoft.Json.Serialization;
 using System.Windows.Markup;
-using DevExpress.Xpf.Gauges.Themes;
 using System.IO;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using TextBox = System.Windows.Controls.TextBox;
 using System.Drawing;
-using PowerAutomateFlowGenerator.Models.WorkspaceModel;
 
 namespace PowerAutomateFlowGenerator
 {

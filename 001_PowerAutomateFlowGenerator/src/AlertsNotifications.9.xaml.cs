@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Forms = System.Windows.Forms;
 using Microsoft.Win32;
-using DevExpress.Utils.Extensions;
 using System.Net.Http;
 using System.Timers;
 using TabularEditor.BestPracticeAnalyzer;

@@ -46,7 +46,7 @@ namespace PowerAutomateFlowGenerator
             // changes the selection.
             Access = cmbGrantType.SelectionBoxItem.ToString();
 
-            if (Access.IsNullOrEmpty())
+            if (string.IsNullOrEmpty(Access))
             {
                 MessageBox.Show("Access can be null");
             }

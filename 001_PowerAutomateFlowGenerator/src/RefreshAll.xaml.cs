@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PowerAutomateFlowGenerator.Models;
-using PowerAutomateFlowGenerator.ViewModels;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

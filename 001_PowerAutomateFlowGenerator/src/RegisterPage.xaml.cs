@@ -1,4 +1,3 @@
-using DevExpress.Data.Filtering.Exceptions;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;

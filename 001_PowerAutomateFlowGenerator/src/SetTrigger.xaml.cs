@@ -11,8 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Page = System.Windows.Controls.Page;
-using static PowerAutomateFlowGenerator.Services.ConfigurationService;
-using static PowerAutomateFlowGenerator.Services.IConfigurationService;
 using BCrypt;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;

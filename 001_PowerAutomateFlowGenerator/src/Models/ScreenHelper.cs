@@ -72,7 +72,7 @@ namespace PowerAutomateFlowGenerator.Models
         /// With a 1000 px work area: 1000 × 0.8 = 800, × 0.95 = 760 for max, and 760 × 0.825 / 2 =
         /// 313.5 for half.
         /// </summary>
-        public (double maxHeight, double halfHeight) UpdateDynamicHeights()
+        public (double DynamicHeight, double HalfDynamicHeight) UpdateDynamicHeights()
         {
             // Use WorkArea to get usable screen space
             double screenHeight = SystemParameters.WorkArea.Height * MaxHeightFactor;
@@ -99,7 +99,7 @@ namespace PowerAutomateFlowGenerator.Models
         /// Same calculation, but for a height passed in, e.g. after the window moves to another
         /// screen.
         /// </summary>
-        public (double maxHeight, double halfHeight) UpdateDynamicHeights(double screenChangedValue)
+        public (double DynamicHeight, double HalfDynamicHeight) UpdateDynamicHeights(double screenChangedValue)
         {
             double screenHeight = screenChangedValue * MaxHeightFactor;
 

@@ -48,5 +48,10 @@ namespace PowerAutomateFlowGenerator.Services
             _dbContext = MongoDbContext.Instance;
             _dbContext.logs(errorLog);
         }
+
+        public void LogInformation(string message)
+        {
+            LogNormalError(message);
+        }
     }
 }

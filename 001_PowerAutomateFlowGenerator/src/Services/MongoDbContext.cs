@@ -4,7 +4,6 @@ using PowerAutomateFlowGenerator.Models;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using static PowerAutomateFlowGenerator.Models.PreferencesGallery;
 
 namespace PowerAutomateFlowGenerator.Services
 {

@@ -1,4 +1,4 @@
-using AlertsNotifications;
+using static PowerAutomateFlowGenerator.AlertsNotifications;
 using PowerAutomateFlowGenerator.Services;
 using PowerAutomateFlowGenerator.Models;
 using MongoDB.Driver;
