@@ -387,7 +387,7 @@ namespace PowerAutomateFlowGenerator
                             return;
                         }
                         // Compile the Fix Script
-                        CompileScript(fixScript);
+                        CompileScript(fixScript)(TabularModel);
                         SaveModelChanges(TabularModel);                        
                         MessageBox.Show("Fix applied successfully.", "Apply Fix", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
@@ -403,6 +403,7 @@ namespace PowerAutomateFlowGenerator
         {
             try
             {               
+                tabularModel.Handler.Save();
                 MessageBox.Show("Model changes saved successfully.", "Save Success", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             catch (Exception ex)
@@ -415,10 +416,10 @@ namespace PowerAutomateFlowGenerator
         {
             string source = @"
                using System;
-               using Microsoft.AnalysisServices.Tabular;
+               using TabularEditor.TOMWrapper;
                namespace ScriptingHost {
                    public static class ScriptExecutor {
-                       public static void Execute(dynamic Model, object _)
+                       public static void Execute(Model Model)
                        {
                            " + script + @"
                        }
@@ -429,7 +430,7 @@ namespace PowerAutomateFlowGenerator
             {
                 GenerateExecutable = false,
                 GenerateInMemory = true,
-                ReferencedAssemblies = { "Microsoft.CSharp.dll", "Microsoft.AnalysisServices.Tabular.dll", typeof(object).Assembly.Location, typeof(System.Linq.Enumerable).Assembly.Location }
+                ReferencedAssemblies = { "Microsoft.CSharp.dll", typeof(TabularEditor.TOMWrapper.Model).Assembly.Location, typeof(object).Assembly.Location, typeof(System.Linq.Enumerable).Assembly.Location }
             };
 
             var provider = new Microsoft.CSharp.CSharpCodeProvider();
@@ -437,7 +438,7 @@ namespace PowerAutomateFlowGenerator
 
             if (results.Errors.Count > 0) return null;
 
-            var method = results.CompiledAssembly.GetType("TabularEditor.Scripting.ScriptHost").GetMethod("Execute");
+            var method = results.CompiledAssembly.GetType("ScriptingHost.ScriptExecutor").GetMethod("Execute");
             return (Action<TabularEditor.TOMWrapper.Model>)Delegate.CreateDelegate(typeof(Action<TabularEditor.TOMWrapper.Model>), method);
         }
         private void ClosePopup_Click(object sender, RoutedEventArgs e)

@@ -100,6 +100,7 @@ namespace PowerAutomateFlowGenerator
                     if (MS_login_IsAdmin)
                     {
                         tab_AdminDetails.Visibility = Visibility.Visible;                        
+                        GetAllDatasets_Admin();
                     }
                     else
                     {
@@ -786,19 +787,15 @@ namespace PowerAutomateFlowGenerator
             }
         }
 
-        /// <summary>
-        /// nav_BPA and nav_MSData are swapped relative to the handler names, so each button selects
-        /// the other section.
-        /// </summary>
         private void btn_MSData_Click(object sender, RoutedEventArgs e)
         {
-            nav_BPA.IsSelected = true;
+            nav_MSData.IsSelected = true;
 
         }
 
         private void btn_bestpractices_Click(object sender, RoutedEventArgs e)
         {
-            nav_MSData.IsSelected = true;
+            nav_BPA.IsSelected = true;
         }
 
         private void navBtn_support_Click(object sender, RoutedEventArgs e)

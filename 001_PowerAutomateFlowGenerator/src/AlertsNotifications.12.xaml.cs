@@ -94,26 +94,6 @@ namespace PowerAutomateFlowGenerator
         /// </summary>
         public static Logs logger = new Logs();
 
-        /// <summary>
-        /// One flattened row per rule hit on one model object, with the severity, fix expression
-        /// and rule identity copied alongside the live tabular object.
-        /// </summary>
-        public class ListExtract
-        {
-            public string ModelName { get; set; }
-            public string Category { get; set; }
-            public string RuleName { get; set; }
-            public ITabularObject TabularObject { get; set; }
-            public string ObjectName { get; set; }
-            public string ObjectType { get; set; }
-            public int Severity { get; set; }
-            public bool CanFix { get; set; }
-            public string FixExpression { get; set; }
-            public string RuleID { get; set; }
-            public string Description { get; set; }
-            public string RuleCategory { get; set; }
-        }
-
         public static List<string> WorkspacesList = new List<string>();
         /// <summary>
         /// Dictionaries throw on a duplicate key when Add is used, so callers that may see a

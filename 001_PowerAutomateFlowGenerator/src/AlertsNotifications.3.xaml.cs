@@ -649,9 +649,7 @@ namespace PowerAutomateFlowGenerator
                     smtpClient.EnableSsl = true;
                     smtpClient.Credentials = new System.Net.NetworkCredential(smtpUsername, smtpPassword);
 
-                    // The two branches differ in who receives each message. The threshold branch
-                    // sends every message to Recipientemail; the other branch sends to each listed
-                    // recipient.
+                    // Both branches send one message to each listed recipient.
                     if (isMorethanThreshold == true)
                     {
 
@@ -683,9 +681,7 @@ namespace PowerAutomateFlowGenerator
                             {
 
                                 mailMessage.From = new MailAddress(smtpUsername);
-                                // Every iteration sends to Recipientemail, so that address gets
-                                // one message per entry in recipients.
-                                mailMessage.To.Add(Recipientemail);
+                                mailMessage.To.Add(input);
                                 mailMessage.Subject = emailBody.Subject;
                                 mailMessage.IsBodyHtml = true;
                                 mailMessage.Body = content;

@@ -522,7 +522,7 @@ namespace PowerAutomateFlowGenerator
                     {
                         // Get the value of the selected item
                         string selectedDatasetId = selectedItem.DatasetId;
-                        string selectedDatasetName = selectedItem.DatasetName;
+                        selectedDatasetName = selectedItem.DatasetName;
                         // The current IsChecked value is passed in; a null value counts as false.
                         CheckBoxData.HandleCheckBoxChecked(((CheckBox)e.OriginalSource).IsChecked.GetValueOrDefault(), selectedDatasetId, selectedDatasetName);
                     }
@@ -535,7 +535,7 @@ namespace PowerAutomateFlowGenerator
                     {
                         // Get the value of the selected item
                         string selectedDatasetId = selectedItem.DatasetID;
-                        string selectedDatasetName = selectedItem.DatasetName;
+                        selectedDatasetName = selectedItem.DatasetName;
                         CheckBoxData.HandleCheckBoxChecked(((CheckBox)e.OriginalSource).IsChecked.GetValueOrDefault(), selectedDatasetId, selectedDatasetName);
                     }
                 }
@@ -562,7 +562,7 @@ namespace PowerAutomateFlowGenerator
                     {
                         // Get the value of the selected item
                         string selectedDatasetId = selectedItem.DatasetId;
-                        string selectedDatasetName = selectedItem.DatasetName;
+                        selectedDatasetName = selectedItem.DatasetName;
                         CheckBoxData.UncheckDataset(checkBox.IsChecked.GetValueOrDefault(), selectedDatasetId, selectedDatasetName);
                     }
                 }

@@ -159,7 +159,7 @@ namespace PowerAutomateFlowGenerator
                                         // logged-in user, so the user gets exactly one copy even
                                         // if already listed.
                                         var uniqueEmails = new HashSet<string>(recipientEmails.EmailID);
-                                        uniqueEmails.Add(LoggedInUser);
+                                        uniqueEmails.Add(LoggedInUserEmailId);
                                         emailBody.Recipients.Clear();
                                         recipientEmails.EmailID.Clear();
                                         recipientEmails.EmailID.AddRange(uniqueEmails);

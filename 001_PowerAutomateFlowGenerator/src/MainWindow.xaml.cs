@@ -25,8 +25,7 @@ namespace PowerAutomateFlowGenerator
         public readonly MongoDbContext _dbContext;
         /// <summary>
         /// Lazy singleton with no locking, so it is meant to be called from the UI thread only. The
-        /// constructor never assigns _instance, so a window created with new is not the one
-        /// returned here; UI_Instance holds the most recently constructed window instead.
+        /// constructor assigns _instance, so the window that is shown is the one returned here.
         /// </summary>
         public static AlertsNotifications Instance
         {
@@ -245,6 +244,7 @@ namespace PowerAutomateFlowGenerator
             }
 
             UI_Instance = this;
+            _instance = this;
             this.WindowState = WindowState.Maximized;
             datasetname = new List<DatasetsName>();
             datasethistories = new List<Datasethistory>();
@@ -302,9 +302,8 @@ namespace PowerAutomateFlowGenerator
 
 
             // The first callback runs at once on a thread-pool thread, before Loaded fires and
-            // before loadCredentials has filled in the SMTP, tenant and threshold fields. Its
-            // period comes from timeSpan, which starts at 0, and a zero period makes
-            // System.Threading.Timer fire only once.
+            // before loadCredentials has filled in the SMTP, tenant and threshold fields.
+            // loadCredentials then makes it repeat every GatewayThreshold minutes.
             GatewayTimer = new System.Threading.Timer(TimerCallback, null, TimeSpan.Zero, TimeSpan.FromMinutes(timeSpan));
             // Fires immediately and then every 2 minutes on a thread-pool thread. The static field
             // keeps the timer reachable for as long as the type lives, so it keeps running after
@@ -435,6 +434,7 @@ namespace PowerAutomateFlowGenerator
                     ClientID = ConfigurationManager.Instance.ClientID;
                     ClientSecret = ConfigurationManager.Instance.ClientSecret;
                     GatewayThreshold = int.Parse(ConfigurationManager.Instance.GatewayThreshold);
+                    GatewayTimer?.Change(TimeSpan.FromMinutes(GatewayThreshold), TimeSpan.FromMinutes(GatewayThreshold));
 
                 }
                 else

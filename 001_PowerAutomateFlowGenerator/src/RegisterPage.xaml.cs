@@ -268,7 +268,7 @@ namespace PowerAutomateFlowGenerator
                                     MessageBoxHelper.ShowMessageWarning("The email is invalid or undeliverable. Please use a valid email address.", "Warning");
                                     return;
                                 }
-                                else
+                                else if (result != "deliverable")
                                 {
                                     MessageBoxHelper.ShowMessageWarning("Unexpected response from email validation API.", "Warning");
                                     return;

@@ -1,4 +1,3 @@
-using static PowerAutomateFlowGenerator.AlertsNotifications;
 using PowerAutomateFlowGenerator.Services;
 using PowerAutomateFlowGenerator.Models;
 using MongoDB.Driver;
