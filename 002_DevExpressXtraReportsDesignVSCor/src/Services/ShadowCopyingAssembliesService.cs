@@ -193,10 +193,16 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
         );
         /// <summary>
         /// CreateHardLink takes the new link first and the existing file second, which is why the
-        /// arguments are swapped here. It returns false on failure rather than throwing.
+        /// arguments are swapped here. It returns false on failure, and where Kernel32 is missing
+        /// (Mono off Windows), so that the caller copies the file instead.
         /// </summary>
         bool LinkNearFile(string src, string dst) {
-            return CreateHardLink(dst, src, System.IntPtr.Zero);
+            try {
+                return CreateHardLink(dst, src, System.IntPtr.Zero);
+            }
+            catch(Exception ex) when(ex is DllNotFoundException || ex is EntryPointNotFoundException) {
+                return false;
+            }
         }
 
         public string GetDepsJsonFilePath() {
@@ -633,9 +639,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
                         Environment.GetEnvironmentVariable("ProgramW6432"),          // Windows 64-bit
                         Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles)      // Windows 32-bit
                     };
-                foreach(string programFilePath in programFilePaths) {
-                    // If ProgramW6432 is not set, as in a 32-bit process on a 32-bit OS,
-                    // Path.Combine throws on the null.
+                foreach(string programFilePath in programFilePaths.Where(x => !string.IsNullOrEmpty(x))) {
                     string nugetFallbackDirectory = Path.Combine(programFilePath, "dotnet", "sdk", "NuGetFallbackFolder");
                     if(Directory.Exists(nugetFallbackDirectory)) {
                         userAdditionalProbingPaths.Add(nugetFallbackDirectory);
@@ -727,7 +731,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
         List<Tuple<string,Version>> GetDotnetVersions(string target, string version = "") {
             Regex verRegex = new Regex(@"(?<version>[0-9]+\.[0-9]+\.[0-9]+)", RegexOptions.IgnoreCase);
             List<Tuple<string, Version>> availableVersions = new List<Tuple<string, Version>>();
-            foreach(string path in GetProgramFilePaths()) {
+            foreach(string path in GetProgramFilePaths().Where(x => !string.IsNullOrEmpty(x))) {
                 string directoryPath = Path.Combine(path, "dotnet", "shared", target);
                 if(!Directory.Exists(directoryPath))
                     continue;
