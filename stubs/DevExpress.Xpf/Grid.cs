@@ -35,6 +35,12 @@ namespace DevExpress.Xpf.Grid
             dataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ItemsSource)) { Source = this });
             dataGrid.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(SelectedItem)) { Source = this, Mode = BindingMode.TwoWay });
             Columns.CollectionChanged += Columns_CollectionChanged;
+            // A click anywhere in a row, a button in a cell included, makes that row the selected one.
+            dataGrid.PreviewMouseLeftButtonDown += (sender, e) =>
+            {
+                if (ItemsControl.ContainerFromElement(dataGrid, e.OriginalSource as DependencyObject) is DataGridRow row)
+                    SelectedItem = row.Item;
+            };
         }
 
         public IEnumerable ItemsSource
