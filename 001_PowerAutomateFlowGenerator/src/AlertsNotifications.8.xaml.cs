@@ -83,20 +83,7 @@ namespace PowerAutomateFlowGenerator
                     dataList.Clear();
                     foreach (var result in DAanalyzer.AnalyzeAll().ToList())
                     {
-                        var extractData = new ListExtract
-                        {
-                            ModelName = myModelVariable,
-                            Category = result.Rule.Category,
-                            RuleName = result.RuleName,
-                            TabularObject = result.Object,
-                            ObjectName = result.ObjectName,
-                            ObjectType = result.ObjectType,
-                            Severity = result.Rule.Severity,
-                            CanFix = result.CanFix,
-                            FixExpression = result.Rule.FixExpression,
-                            RuleID = result.Rule.ID,
-                            Description = result.Rule.Description
-                        };
+                        var extractData = ListExtract.FromResult(result, myModelVariable);
 
                         dataList.Add(extractData);
                     }

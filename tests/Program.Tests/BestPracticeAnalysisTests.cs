@@ -43,20 +43,7 @@ namespace Program.Tests
             var analyzer = new Analyzer();
             analyzer.SetModel(LoadModel(ModelBim), null);
 
-            // What LoadBPAnalyzer keeps of each result.
-            var failures = analyzer.AnalyzeAll().Select(result => new ListExtract
-            {
-                Category = result.Rule.Category,
-                RuleName = result.RuleName,
-                TabularObject = result.Object,
-                ObjectName = result.ObjectName,
-                ObjectType = result.ObjectType,
-                Severity = result.Rule.Severity,
-                CanFix = result.CanFix,
-                FixExpression = result.Rule.FixExpression,
-                RuleID = result.Rule.ID,
-                Description = result.Rule.Description
-            }).ToList();
+            var failures = analyzer.AnalyzeAll().Select(result => ListExtract.FromResult(result, "Sales")).ToList();
             var failedCategories = failures.Select(f => f.Category).Distinct().OrderBy(c => c).ToList();
             var failedRuleIds = failures.Select(f => f.RuleID).Distinct().ToList();
             RuleService.InitializeData(failures, analyzer.AllRules);

@@ -1,3 +1,4 @@
+using TabularEditor.BestPracticeAnalyzer;
 using TabularEditor.TOMWrapper;
 
 namespace PowerAutomateFlowGenerator.Models
@@ -20,5 +21,23 @@ namespace PowerAutomateFlowGenerator.Models
         public string RuleID { get; set; }
         public string Description { get; set; }
         public string RuleCategory { get; set; }
+
+        public static ListExtract FromResult(AnalyzerResult result, string modelName)
+        {
+            return new ListExtract
+            {
+                ModelName = modelName,
+                Category = result.Rule.Category,
+                RuleName = result.RuleName,
+                TabularObject = result.Object,
+                ObjectName = result.ObjectName,
+                ObjectType = result.ObjectType,
+                Severity = result.Rule.Severity,
+                CanFix = result.CanFix,
+                FixExpression = result.Rule.FixExpression,
+                RuleID = result.Rule.ID,
+                Description = result.Rule.Description
+            };
+        }
     }
 }
