@@ -16,7 +16,7 @@ namespace Program.Tests
     public class ShadowCopyTests
     {
         private const string DepsJson = @"{
-  ""runtimeTarget"": { ""name"": "".NETCoreApp,Version=v8.0"" },
+  ""runtimeTarget"": { ""name"": "".NETCoreApp,Version=v8.0"", ""signature"": """" },
   ""compilationOptions"": { ""defines"": [ ""TRACE"" ] },
   ""targets"": { "".NETCoreApp,Version=v8.0"": {
     ""SampleApp/1.0.0"": { ""dependencies"": { ""RefLib"": ""2.0.0"", ""PkgLib"": ""3.0.0"" }, ""runtime"": { ""SampleApp.dll"": {} } },
@@ -81,6 +81,8 @@ namespace Program.Tests
             Assert.Equal(".", targets.Single(t => t.Library.Type == LibraryTypes.Runtimepack).Library.Path);
             string depsText = File.ReadAllText(depsJsonPath);
             Assert.Contains("sha512-abc", depsText);
+            Assert.Contains("\"sha512\":\"\"", depsText);
+            Assert.Contains("\"signature\":\"\"", depsText);
             Assert.Contains("TRACE", depsText);
             Assert.DoesNotContain("null", depsText);
 

@@ -23,6 +23,9 @@ namespace DevExpress.XtraReports.Design.VSCore.DataContracts.DepsJsonModels {
     public class RuntimeTarget : IExtensibleDataObject {
         [DataMember(Name = "name", EmitDefaultValue = false)]
         public string Name { get; set; }
+        /// <summary>Named so that an empty string is written back as one (as extension data it would become {}).</summary>
+        [DataMember(Name = "signature", EmitDefaultValue = false)]
+        public string Signature { get; set; }
         public ExtensionDataObject ExtensionData { get; set; }
     }
 
@@ -41,6 +44,9 @@ namespace DevExpress.XtraReports.Design.VSCore.DataContracts.DepsJsonModels {
         /// <summary>The package's folder under a probing path, e.g. "newtonsoft.json/13.0.1".</summary>
         [DataMember(Name = "path", EmitDefaultValue = false)]
         public string Path { get; set; }
+        /// <summary>Named so that an empty string is written back as one (as extension data it would become {}).</summary>
+        [DataMember(Name = "sha512", EmitDefaultValue = false)]
+        public string Sha512 { get; set; }
         [IgnoreDataMember]
         public string Name { get; internal set; }
         [IgnoreDataMember]
