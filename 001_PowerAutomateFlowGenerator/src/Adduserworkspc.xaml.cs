@@ -114,10 +114,10 @@ namespace PowerAutomateFlowGenerator
                             {
                                 WorkspaceID = AlertsNotifications.selectedWorkspaceID,
                                 WorkspaceName = AlertsNotifications.selectedWorkspaceName,
-                                Email = EmailID,
-                                GrantType = Granttype,
-                                SaveName = GetHeader + " Sharing  alert",
-                                SavedDate = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),
+                                sharingAccessUserEmail = EmailID,
+                                GrantTypeAccess = Granttype,
+                                AlertCategory = GetHeader + " Sharing  alert",
+                                EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),
                                 AlertType = boolButtonClickType
                             });
                             // The anonymous record is stored as a one-element list; the
@@ -264,7 +264,7 @@ namespace PowerAutomateFlowGenerator
         private void Check_User(object sender, TextChangedEventArgs e)
         {
             string textcheck = txtUserEmail.Text;
-            bool exists = AlertsNotifications.Workspaceuser.Any(txt => txt.EmailID.ToString() == textcheck);
+            bool exists = AlertsNotifications.Workspaceuser.Any(txt => txt.EmailID == textcheck);
             if (exists)
             {
                 lblDescription.Content = "This user already has access to the workspace";

@@ -322,7 +322,7 @@ namespace PowerAutomateFlowGenerator
                                     string storeAlertName = buttonClicked == "btn_sharedataset_Click" ? "AdocAlert" : "ScheduleAlert";
                                     List<object> ItemsForJSON = new List<object>
                                     {
-                                        new { DatasetID = datasetID, DatasetName = datasetName, Principal_type = Principaltype, ShareWithPerson = UserEmail, UserAccess = UserAccess,AlertType=GetHeader+" Sharing alert",Date=DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),Alertname=storeAlertName}
+                                        new { DatasetID = datasetID, DatasetName = datasetName, PrincipalType = Principaltype, AccessUserEmail = UserEmail, UserAccess = UserAccess,AlertCategory=GetHeader+" Sharing alert",EmailSendTime=DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),AlertType=storeAlertName}
                                     };
                                     // Share records are kept per client in
                                     // rootFolderPath\<client>\AlertDetails.json.

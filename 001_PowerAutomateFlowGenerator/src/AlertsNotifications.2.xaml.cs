@@ -751,9 +751,15 @@ namespace PowerAutomateFlowGenerator
 
         public static TimeSpan ParseTimeSpan(string timeString)
         {
+            // The Configuration page saves a refresh threshold as "hours:minutes", e.g. "2:30".
+            string[] hoursMinutes = timeString.Split(':');
+            if (hoursMinutes.Length == 2 && decimal.TryParse(hoursMinutes[0], out decimal hours) && decimal.TryParse(hoursMinutes[1], out decimal thresholdMinutes))
+            {
+                return TimeSpan.FromMinutes((double)(hours * 60 + thresholdMinutes));
+            }
             string[] parts = timeString.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            // Only exactly two tokens with the unit "minute" are accepted, so "5 minute" gives 5
-            // minutes. "5 minutes", "1.5 minute" or anything else gives TimeSpan.Zero.
+            // Otherwise only exactly two tokens with the unit "minute" are accepted, so "5 minute"
+            // gives 5 minutes. "5 minutes", "1.5 minute" or anything else gives TimeSpan.Zero.
             if (parts.Length == 2 && parts[1].Equals("minute", StringComparison.OrdinalIgnoreCase))
             {
                 if (int.TryParse(parts[0], out int minutes))

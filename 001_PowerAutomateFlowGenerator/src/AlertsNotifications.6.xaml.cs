@@ -750,6 +750,7 @@ namespace PowerAutomateFlowGenerator
                                             }
                                             else
                                             {
+                                                file_size = false;
                                                 RecipientEmails.FileName = filePath;
                                             }
                                             // Recipients are mailed one at a time, awaiting each

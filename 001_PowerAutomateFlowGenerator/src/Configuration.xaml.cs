@@ -579,7 +579,7 @@ namespace PowerAutomateFlowGenerator
             try
             {
                 string clientName = LoginMain.usersDetails.FirstName + " " + LoginMain.usersDetails.LastName;
-                string filePath = Path.Combine(AlertsNotifications.rootFolderPath, clientName);
+                string filePath = Path.Combine(AlertsNotifications.rootFolderPath, AlertsNotifications.GetClientName());
                 if (!Directory.Exists(filePath))
                 {
                     Directory.CreateDirectory(filePath);

@@ -86,7 +86,10 @@ namespace PowerAutomateFlowGenerator
                             // the user can retry or cancel.
                             if (response.IsSuccessStatusCode)
                             {
-                                // Closing raises Closed, which reloads the workspace user list.
+                                // The caller compares previousaccess with the old role to decide
+                                // whether to mail. Closing raises Closed, which reloads the
+                                // workspace user list.
+                                previousaccess = Access;
                                 this.Close();
                             }
                         }

@@ -219,9 +219,9 @@ namespace PowerAutomateFlowGenerator
                                         {
                                             reportname = attachment.Name.Split('.')[0],
                                             datasetname = refresh_datasename,
-                                            recipient = recipient,
-                                            emailSubject = "Dataset Refresh History Share alert",
-                                            dateandtime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),
+                                            AccessUserEmail = recipient,
+                                            AlertCategory = "Dataset Refresh History Share alert",
+                                            EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),
                                             alerttype = "AdocAlert"
                                         });
 

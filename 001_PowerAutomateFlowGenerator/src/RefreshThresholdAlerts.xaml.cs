@@ -300,7 +300,7 @@ namespace PowerAutomateFlowGenerator
                                             string firstrefreshDetail = AlertEmailentries.First().EmailContent;
                                             var alertCreation = new List<object>
                                         {
-                                new { DatasetName = datasetName, RefreshId = datasetID, alertType = "Dataset Refresh Alert", Content = firstrefreshDetail, Timestamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),  AlertType = AlertType }
+                                new { DatasetName = datasetName, datasetid = datasetID, AlertCategory = "Dataset Refresh Alert", RecipientEmail = firstrefreshDetail, EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),  AlertType = AlertType }
                                         };
                                             // Create json for generating alert logs
                                             createjsonfile(alertCreation);
@@ -342,7 +342,7 @@ namespace PowerAutomateFlowGenerator
                                         // Create json for generating alert logs
                                         var alertCreation = new List<object>
                         {
-                                new { DatasetName = datasetName, RefreshId = datasetID, alertType = "Dataset Refresh Alert", Content = LoginMain.usersDetails.EmailId, Timestamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),  AlertType = AlertType }
+                                new { DatasetName = datasetName, datasetid = datasetID, AlertCategory = "Dataset Refresh Alert", RecipientEmail = LoginMain.usersDetails.EmailId, EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),  AlertType = AlertType }
                                         };
                                         createjsonfile(alertCreation);
                                     }

@@ -607,7 +607,7 @@ namespace PowerAutomateFlowGenerator
                     // "AdocAlert".
                     string AlertType = buttonClicked == "btn_takeover_Click" ? "AdocAlert" : "ScheduleAlert";          
                     List<object> pairs = new List<object>() {
-                        new { datasetID = AlertsNotifications.datasetID, datasetName = AlertsNotifications.datasetName, workspaceID = AlertsNotifications.selectedWorkspaceID, workspaceName = AlertsNotifications.selectedWorkspaceName, emailId = previousowner, alert = GetHeader + " alert", time = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"), AlertType = AlertType }};
+                        new { datasetID = AlertsNotifications.datasetID, datasetName = AlertsNotifications.datasetName, workspaceID = AlertsNotifications.selectedWorkspaceID, workspaceName = AlertsNotifications.selectedWorkspaceName, Datasettakeover_Email = previousowner, AlertCategory = GetHeader + " alert", EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"), AlertType = AlertType }};
                     string clientName = AlertsNotifications.GetClientName();
                     string clientRootFolderPath = Path.Combine(AlertsNotifications.rootFolderPath, clientName);
 
