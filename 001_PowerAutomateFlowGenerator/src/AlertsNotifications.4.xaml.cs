@@ -178,9 +178,9 @@ namespace PowerAutomateFlowGenerator
                             // Entries pass through UpdateExistingRefreshHistory before the sort,
                             // so whatever it returns is what gets ordered and shown.
                             refreshHistoryEntries = dialog.UpdateExistingRefreshHistory(refreshHistoryEntries);
-                            // Sorts newest first by parsing StartTime. The placeholder row's "No
-                            // Data" does not parse, so ParseExact throws for it.
-                            refreshHistoryEntries = refreshHistoryEntries.OrderByDescending(x => DateTime.ParseExact(x.StartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)).ToList();
+                            // Sorts newest first by parsing StartTime. A StartTime that does not
+                            // parse, such as the placeholder row's "No Data", sorts last.
+                            refreshHistoryEntries = refreshHistoryEntries.OrderByDescending(x => DateTime.TryParseExact(x.StartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime startTime) ? startTime : DateTime.MinValue).ToList();
                             // Assuming refreshHistoryEntries is a list of RefreshHistoryModel objects
                             dialog.DataContext = refreshHistoryEntries;
                             dialog.dxg_datasethistort.ItemsSource = refreshHistoryEntries;
@@ -547,14 +547,22 @@ namespace PowerAutomateFlowGenerator
             }
         }
         /// <summary>
-        /// Only the dataset-details grid is read here, so unchecking a box in the schedule grid
-        /// reports the selected row of the details grid, if any.
+        /// As in CheckBox_Checked, the checkbox's Name picks the grid whose selected row is used.
         /// </summary>
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             try
             {
-                if (sender is CheckBox checkBox)
+                if (sender is CheckBox scheduledCheckBox && scheduledCheckBox.Name == "chk_Scheduledataset")
+                {
+                    ScheduledDatasets selectedItem = dxg_ScheduleList.SelectedItem as ScheduledDatasets;
+                    if (selectedItem != null)
+                    {
+                        selectedDatasetName = selectedItem.DatasetName;
+                        CheckBoxData.UncheckDataset(scheduledCheckBox.IsChecked.GetValueOrDefault(), selectedItem.DatasetID, selectedDatasetName);
+                    }
+                }
+                else if (sender is CheckBox checkBox)
                 {
                     // Check if an item is selected
                     Datasethistory selectedItem = dxg_datasetDetails.SelectedItem as Datasethistory;

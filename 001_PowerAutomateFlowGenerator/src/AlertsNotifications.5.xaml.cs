@@ -737,6 +737,7 @@ namespace PowerAutomateFlowGenerator
                 emailBody.Subject = "";
                 refreshedDatasetHistories.Clear();
                 emailBodyContentBuilder.Clear();
+                emailBodyContentBuilder_BulkRefresh.Clear();
                 bulkResponseMessage.Clear();
                 emailBodyContentBuilder_Alerts.Clear();
                 isConsecutiveFailedID.Clear();

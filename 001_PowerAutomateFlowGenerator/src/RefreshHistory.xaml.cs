@@ -149,7 +149,7 @@ namespace PowerAutomateFlowGenerator
             try
             {
                 {
-                    string refresh_datasename = AlertsNotifications.selectedDatasetName;
+                    string refresh_datasename = AlertsNotifications.datasetName;
 
                     RecipientEmails recipientEmails = new RecipientEmails();
                     recipientEmails.Owner = this;

@@ -451,6 +451,9 @@ namespace PowerAutomateFlowGenerator
                                     emailBodyContentBuilder.AppendLine("RefreshStatus:" + status);
                                     emailBodyContentBuilder.AppendLine("Reason:" + "Refresh in Progress");
                                     emailBodyContentBuilder.AppendLine();
+                                    // The click handler mails from RefreshDetails.
+                                    emailBody.RefreshDetails.Clear();
+                                    emailBody.RefreshDetails.AddRange(new[] { datasetname, datasetId, RefreshId, refreshtype, starttime, "Refresh in Progress", status, "Refresh in Progress" });
 
                                     // return updated value.
                                     return new ScheduledDatasets
@@ -482,6 +485,9 @@ namespace PowerAutomateFlowGenerator
                                     emailBodyContentBuilder.AppendLine("RefreshStatus:" + status);
                                     emailBodyContentBuilder.AppendLine("Reason:" + "Refresh in Progress");
                                     emailBodyContentBuilder.AppendLine();
+                                    // The click handler mails from RefreshDetails.
+                                    emailBody.RefreshDetails.Clear();
+                                    emailBody.RefreshDetails.AddRange(new[] { datasetname, datasetId, RefreshId, refreshtype, starttime, "Refresh in Progress", status, "Refresh in Progress" });
                                     return new ScheduledDatasets
                                     {
                                         RefreshType = refreshtype,
@@ -574,6 +580,8 @@ namespace PowerAutomateFlowGenerator
                                     emailBodyContentBuilder.AppendLine("RefreshStatus:" + status);
                                     emailBodyContentBuilder.AppendLine("Reason:" + reason);
                                     emailBodyContentBuilder.AppendLine();
+                                    emailBody.RefreshDetails.Clear();
+                                    emailBody.RefreshDetails.AddRange(new[] { datasetname, datasetId, RequestId, recentRefreshType, recentStartTime, Endtime, recentStatus, reason });
 
                                     // return the updated value
                                     return new ScheduledDatasets
