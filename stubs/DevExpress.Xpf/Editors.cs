@@ -12,13 +12,11 @@ namespace DevExpress.Xpf.Editors
 
     public class EditValueChangedEventArgs : RoutedEventArgs
     {
-        public EditValueChangedEventArgs(RoutedEvent routedEvent, object oldValue, object newValue) : base(routedEvent)
+        public EditValueChangedEventArgs(RoutedEvent routedEvent, object newValue) : base(routedEvent)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public object OldValue { get; }
         public object NewValue { get; }
     }
 
@@ -90,7 +88,7 @@ namespace DevExpress.Xpf.Editors
             spin.updatingText = true;
             spin.Text = spin.FormatValue((decimal)e.NewValue);
             spin.updatingText = false;
-            spin.RaiseEvent(new EditValueChangedEventArgs(EditValueChangedEvent, e.OldValue, e.NewValue));
+            spin.RaiseEvent(new EditValueChangedEventArgs(EditValueChangedEvent, e.NewValue));
         }
 
         private string FormatValue(decimal value) =>

@@ -35,6 +35,8 @@ namespace DevExpress.Xpf.Grid
             dataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ItemsSource)) { Source = this });
             dataGrid.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(SelectedItem)) { Source = this, Mode = BindingMode.TwoWay });
             Columns.CollectionChanged += Columns_CollectionChanged;
+            // The grid's own selection is not a routed SelectionChanged for the controls around it.
+            dataGrid.SelectionChanged += (sender, e) => e.Handled = true;
             // A click anywhere in a row, a button in a cell included, makes that row the selected one.
             dataGrid.PreviewMouseLeftButtonDown += (sender, e) =>
             {

@@ -80,7 +80,7 @@ namespace DevExpress.Xpf.LayoutControl
 
     public class LayoutControl : LayoutGroup { }
 
-    /// <summary>Wraps its items; in Table mode they keep one ItemWidth.</summary>
+    /// <summary>Wraps its items.</summary>
     public class FlowLayoutControl : WrapPanel
     {
         public FlowLayoutMode LayoutMode { get; set; }

@@ -2,21 +2,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 namespace DevExpress.Xpf.WindowsUI
 {
-    public class HamburgerMenuSelectedItemChangedEventArgs : EventArgs
-    {
-        public HamburgerMenuSelectedItemChangedEventArgs(object oldItem, object newItem)
-        {
-            OldItem = oldItem;
-            NewItem = newItem;
-        }
-
-        public object OldItem { get; }
-        public object NewItem { get; }
-    }
+    public class HamburgerMenuSelectedItemChangedEventArgs : EventArgs { }
 
     public class HamburgerMenu : ListBox
     {
@@ -45,6 +36,14 @@ namespace DevExpress.Xpf.WindowsUI
             set => SetValue(OpenPaneWidthProperty, value);
         }
 
+        /// <summary>The template's hamburger button opens the pane (240 wide) and closes it (0).</summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (GetTemplateChild("PART_PaneToggle") is ButtonBase toggle)
+                toggle.Click += (sender, e) => OpenPaneWidth = OpenPaneWidth > 0 ? 0 : 240;
+        }
+
         protected override bool IsItemItsOwnContainerOverride(object item) => item is HamburgerMenuNavigationButton;
 
         protected override DependencyObject GetContainerForItemOverride() => new HamburgerMenuNavigationButton();
@@ -52,8 +51,7 @@ namespace DevExpress.Xpf.WindowsUI
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            object oldItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
-            SelectedItemChanged?.Invoke(this, new HamburgerMenuSelectedItemChangedEventArgs(oldItem, SelectedItem));
+            SelectedItemChanged?.Invoke(this, new HamburgerMenuSelectedItemChangedEventArgs());
         }
     }
 

@@ -25,12 +25,6 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class RowCellCustomDrawEventArgs : EventArgs
     {
-        public RowCellCustomDrawEventArgs(GridColumn column, object cellValue)
-        {
-            Column = column;
-            CellValue = cellValue;
-        }
-
         public GridColumn Column { get; }
         public object CellValue { get; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -43,8 +37,5 @@ namespace DevExpress.XtraGrid.Views.Grid
 {
     using DevExpress.XtraGrid.Views.Base;
 
-    public class RowCellStyleEventArgs : RowCellCustomDrawEventArgs
-    {
-        public RowCellStyleEventArgs(DevExpress.XtraGrid.Columns.GridColumn column, object cellValue) : base(column, cellValue) { }
-    }
+    public class RowCellStyleEventArgs : RowCellCustomDrawEventArgs { }
 }

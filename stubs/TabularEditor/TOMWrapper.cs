@@ -11,7 +11,6 @@ namespace TabularEditor.TOMWrapper
     public interface ITabularObject
     {
         string Name { get; }
-        Model Model { get; }
     }
 
     public abstract class TabularObject : ITabularObject
@@ -176,11 +175,7 @@ namespace TabularEditor.TOMWrapper
         public string Type { get => Get<string>("type") ?? "data"; set => Set("type", value); }
         public string DataType { get => Get<string>("dataType"); set => Set("dataType", value); }
         public string SourceColumn { get => Get<string>("sourceColumn"); set => Set("sourceColumn", value); }
-        public string Expression { get => Get<string>("expression"); set => Set("expression", value); }
-        public string FormatString { get => Get<string>("formatString"); set => Set("formatString", value); }
         public string SummarizeBy { get => Get<string>("summarizeBy") ?? "default"; set => Set("summarizeBy", value); }
-        public string DataCategory { get => Get<string>("dataCategory"); set => Set("dataCategory", value); }
-        public string DisplayFolder { get => Get<string>("displayFolder"); set => Set("displayFolder", value); }
         public TabularObjectCollection<Variation> Variations { get; }
         public AlternateOf AlternateOf { get; }
         internal override string LinqPath => $"{Table.LinqPath}.Columns[{Quote(Name)}]";
@@ -197,7 +192,6 @@ namespace TabularEditor.TOMWrapper
         public Table Table { get; }
         public string Expression { get => Get<string>("expression"); set => Set("expression", value); }
         public string FormatString { get => Get<string>("formatString"); set => Set("formatString", value); }
-        public string DisplayFolder { get => Get<string>("displayFolder"); set => Set("displayFolder", value); }
         public KPI KPI { get; }
         internal override string LinqPath => $"{Table.LinqPath}.Measures[{Quote(Name)}]";
     }
@@ -209,7 +203,6 @@ namespace TabularEditor.TOMWrapper
         public Measure Measure { get; }
         public Table Table => Measure.Table;
         public override string Name { get => Measure.Name; set => Measure.Name = value; }
-        public string TargetExpression { get => Get<string>("targetExpression"); set => Set("targetExpression", value); }
         internal override string LinqPath => $"{Measure.LinqPath}.KPI";
     }
 
@@ -231,7 +224,6 @@ namespace TabularEditor.TOMWrapper
         internal Level(JObject json, Hierarchy hierarchy) : base(json, hierarchy.Model) { Hierarchy = hierarchy; }
 
         public Hierarchy Hierarchy { get; }
-        public string ColumnName => Get<string>("column");
         internal override string LinqPath => $"{Hierarchy.LinqPath}.Levels[{Quote(Name)}]";
     }
 
@@ -240,9 +232,6 @@ namespace TabularEditor.TOMWrapper
         internal Partition(JObject json, Table table) : base(json, table.Model) { Table = table; }
 
         public Table Table { get; }
-        public string Mode { get => Get<string>("mode") ?? "default"; set => Set("mode", value); }
-        public string SourceType => Json["source"]?.Value<string>("type");
-        public string Expression => Json["source"]?["expression"] is JArray lines ? string.Join("\n", lines) : Json["source"]?.Value<string>("expression") ?? Json["source"]?.Value<string>("query");
         internal override string LinqPath => $"{Table.LinqPath}.Partitions[{Quote(Name)}]";
     }
 
@@ -252,7 +241,6 @@ namespace TabularEditor.TOMWrapper
 
         public Table Table { get; }
         public override string Name { get => Table.Name; set => Table.Name = value; }
-        public int Precedence { get => Get<int>("precedence"); set => Set("precedence", value); }
         internal override string LinqPath => $"{Table.LinqPath}.CalculationGroup";
     }
 
@@ -279,7 +267,6 @@ namespace TabularEditor.TOMWrapper
 
         public Column Column { get; }
         public override string Name { get => Column.Name; set => Column.Name = value; }
-        public string Summarization { get => Get<string>("summarization"); set => Set("summarization", value); }
         internal override string LinqPath => $"{Column.LinqPath}.AlternateOf";
     }
 
@@ -288,11 +275,6 @@ namespace TabularEditor.TOMWrapper
         internal Relationship(JObject json, Model model) : base(json, model) { }
 
         public int MetadataIndex => Model.Relationships.IndexOf(this);
-        public string FromTable => Get<string>("fromTable");
-        public string FromColumn => Get<string>("fromColumn");
-        public string ToTable => Get<string>("toTable");
-        public string ToColumn => Get<string>("toColumn");
-        public bool IsActive { get => Json["isActive"]?.Value<bool>() ?? true; set => Set("isActive", value ? null : (object)false); }
         public string CrossFilteringBehavior { get => Get<string>("crossFilteringBehavior") ?? "oneDirection"; set => Set("crossFilteringBehavior", value); }
         internal override string LinqPath => $"Model.Relationships[{MetadataIndex}]";
     }
@@ -315,7 +297,6 @@ namespace TabularEditor.TOMWrapper
     {
         internal DataSource(JObject json, Model model) : base(json, model) { }
 
-        public string Type => Get<string>("type") ?? "provider";
         internal override string LinqPath => $"Model.DataSources[{Quote(Name)}]";
     }
 
@@ -326,7 +307,6 @@ namespace TabularEditor.TOMWrapper
             TablePermissions = Read(json, "tablePermissions", j => new TablePermission(j, this));
         }
 
-        public string ModelPermission { get => Get<string>("modelPermission"); set => Set("modelPermission", value); }
         public TabularObjectCollection<TablePermission> TablePermissions { get; }
         internal override string LinqPath => $"Model.Roles[{Quote(Name)}]";
     }
@@ -337,7 +317,6 @@ namespace TabularEditor.TOMWrapper
 
         public ModelRole Role { get; }
         public Table Table => Model.Tables[Name];
-        public string FilterExpression { get => Get<string>("filterExpression"); set => Set("filterExpression", value); }
         internal override string LinqPath => $"{Role.LinqPath}.TablePermissions[{Quote(Name)}]";
     }
 
@@ -345,8 +324,6 @@ namespace TabularEditor.TOMWrapper
     {
         internal NamedExpression(JObject json, Model model) : base(json, model) { }
 
-        public string Kind => Get<string>("kind");
-        public string Expression => Get<string>("expression");
         internal override string LinqPath => $"Model.Expressions[{Quote(Name)}]";
     }
 }

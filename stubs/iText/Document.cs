@@ -105,7 +105,7 @@ namespace iText.Layout
             {
                 if (y + LineHeight(font) > gfx.PageSize.Height - bottom) NewPage();
                 double lineWidth = gfx.MeasureString(line, font).Width;
-                double x = left + p.MarginLeft + (p.Alignment == TextAlignment.CENTER ? (width - lineWidth) / 2 : p.Alignment == TextAlignment.RIGHT ? width - lineWidth : 0);
+                double x = left + p.MarginLeft + (p.Alignment == TextAlignment.CENTER ? (width - lineWidth) / 2 : 0);
                 gfx.DrawString(line, font, brush, new XPoint(x, y + font.Size));
                 y += LineHeight(font);
             }

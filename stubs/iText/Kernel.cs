@@ -41,5 +41,5 @@ namespace iText.Kernel.Colors
 
 namespace iText.Layout.Properties
 {
-    public enum TextAlignment { LEFT, CENTER, RIGHT }
+    public enum TextAlignment { LEFT, CENTER }
 }
