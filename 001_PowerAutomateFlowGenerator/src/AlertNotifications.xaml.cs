@@ -128,8 +128,8 @@ namespace PowerAutomateFlowGenerator
                         MessageBox.Show("Error exporting the report: " + responseMessage.ReasonPhrase);
                         loadingscreen.IsSplashScreenShown = false;
                     }
-                    loadingscreen.IsSplashScreenShown = false;
                 }
+                loadingscreen.IsSplashScreenShown = false;
 
             }
             catch (Exception ex)
@@ -152,9 +152,10 @@ namespace PowerAutomateFlowGenerator
             /// </summary>
             int specWidth = (int)SystemParameters.PrimaryScreenWidth;
             int specHeight = (int)SystemParameters.PrimaryScreenHeight;
-            // The window is designed at 1920x1080 and scaled to the primary screen. For example,
-            // 1366x768 gives scale factors of about 0.711 and 0.711.
-            this.LayoutTransform = new ScaleTransform(specWidth / 1920.0, specHeight / 1080.0);
+            // The window is designed at 1920x1080 and its content is scaled to the primary screen
+            // (a Window itself takes no transform). For example, 1366x768 gives scale factors of
+            // about 0.711 and 0.711.
+            ((FrameworkElement)this.Content).LayoutTransform = new ScaleTransform(specWidth / 1920.0, specHeight / 1080.0);
 
         }
         private async void btn_share_Click(object sender, RoutedEventArgs e)
@@ -568,6 +569,12 @@ namespace PowerAutomateFlowGenerator
             catch (Exception ex)
             {
                 logger.LogError(ex, "btn_SchRefresh_Click");
+                loadingscreen.IsSplashScreenShown = false;
+            }
+            finally
+            {
+                // An empty token or an error must not leave the wait cursor and splash up.
+                this.Cursor = Cursors.Arrow;
                 loadingscreen.IsSplashScreenShown = false;
             }
         }

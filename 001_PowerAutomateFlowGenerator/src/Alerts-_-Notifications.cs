@@ -396,6 +396,7 @@ namespace PowerAutomateFlowGenerator
             catch (Exception ex)
             {
                 logger.LogError(ex, "ApplyScript_Click");
+                MessageBox.Show("The fix could not be applied: " + ex.Message, "Apply Fix", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -436,7 +437,8 @@ namespace PowerAutomateFlowGenerator
             var provider = new Microsoft.CSharp.CSharpCodeProvider();
             var results = provider.CompileAssemblyFromSource(parameters, source);
 
-            if (results.Errors.Count > 0) return null;
+            // Compile errors are thrown, so Apply fix reports them instead of a success.
+            if (results.Errors.HasErrors) throw new InvalidOperationException(results.Errors.Cast<System.CodeDom.Compiler.CompilerError>().First(error => !error.IsWarning).ErrorText);
 
             var method = results.CompiledAssembly.GetType("ScriptingHost.ScriptExecutor").GetMethod("Execute");
             return (Action<TabularEditor.TOMWrapper.Model>)Delegate.CreateDelegate(typeof(Action<TabularEditor.TOMWrapper.Model>), method);

@@ -501,9 +501,8 @@ namespace PowerAutomateFlowGenerator
                 // showing the exact rule name.
                 string selectedRuleName = expander.Header.ToString();       // the clicked rule name
 
-                // Each match is mapped to a new, empty BestPracticeRule, so the expander list gets
-                // one blank entry per passed rule with this name.
-                List<BestPracticeRule> selectedItems = passedCases.Where(item => item.Name == selectedRuleName).Select(item => new BestPracticeRule()).ToList();
+                // The expander list gets the passed rules with this name.
+                List<BestPracticeRule> selectedItems = passedCases.Where(item => item.Name == selectedRuleName).ToList();
                 passedCasesListForExpander.AddRange(selectedItems);
             }
             catch (Exception ex)

@@ -154,7 +154,7 @@ namespace PowerAutomateFlowGenerator
                 authorizationState = CreateAuthorizationState();
 
                 // Construct the authorization URL manually with the Power BI scope
-                var authorizationUrl = $"https://login.microsoftonline.com/{domainDetails.TenantID}/oauth2/v2.0/authorize?client_id={Uri.EscapeDataString(domainDetails.ClientID)}&response_type=code&redirect_uri={Uri.EscapeDataString("http://localhost:8788/")}&response_mode=query&scope={scope}&state={Uri.EscapeDataString(authorizationState)}&sso_reload=true";
+                var authorizationUrl = $"https://login.microsoftonline.com/{domainDetails.TenantID}/oauth2/v2.0/authorize?client_id={Uri.EscapeDataString(domainDetails.ClientID)}&response_type=code&redirect_uri={Uri.EscapeDataString("http://localhost:8788/")}&response_mode=query&scope={Uri.EscapeDataString(scope)}&state={Uri.EscapeDataString(authorizationState)}&sso_reload=true";
 
                 string folderTempPath = Path.GetTempPath();
                 // A new GUID folder gives Chrome a separate profile each time. Chrome then starts
@@ -178,7 +178,7 @@ namespace PowerAutomateFlowGenerator
                 ProcessStartInfo startInfo = new ProcessStartInfo
                 {
                     FileName = "chrome.exe",
-                    Arguments = $"--user-data-dir=\"{userDataDir}\" --window-size={chromeWidth},{chromeHeight} --window-position={chromeX},{chromeY} --disable-resize --disable-drag-from-maximized --app={authorizationUrl}"
+                    Arguments = $"--user-data-dir=\"{userDataDir}\" --window-size={chromeWidth},{chromeHeight} --window-position={chromeX},{chromeY} --disable-resize --disable-drag-from-maximized --app=\"{authorizationUrl}\""
                 };
 
                 try
@@ -426,11 +426,12 @@ namespace PowerAutomateFlowGenerator
 
         /// <summary>
         /// Gets a Graph token and exchanges the authorization code for a Power BI token, then looks
-        /// up the user's group and role memberships by UPN. LoggedInUserIsAdmin is set only when a
-        /// Graph call succeeds. If anything throws, the previous value is kept.
+        /// up the user's group and role memberships by UPN. LoggedInUserIsAdmin is true only when a
+        /// Graph call succeeds and finds the role. If anything throws, it stays false.
         /// </summary>
         public async Task IsLoggedInUserAdmin()
         {
+            LoggedInUserIsAdmin = false;
             try
             {
                 string GraphaccessToken = await GetAccessTokenAsync();

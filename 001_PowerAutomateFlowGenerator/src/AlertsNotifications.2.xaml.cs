@@ -101,7 +101,6 @@ namespace PowerAutomateFlowGenerator
                     }
                     // Bind data to the grid
                     dxg_ScheduleList.ItemsSource = sharedData.SchList;
-                    FailedDatasets.Clear();
                 }
 
             }
@@ -383,6 +382,8 @@ namespace PowerAutomateFlowGenerator
                 if (!string.IsNullOrEmpty(accessToken))
                 {
                     datasethistories.Clear();
+                    // FailedDatasets holds the failed latest refreshes of this run only.
+                    FailedDatasets.Clear();
                     // This loop only walks sharedData.datasetlist, which GetDatasets fills with
                     // datasets whose schedule is disabled.
                     for (int i = 0; i < sharedData.datasetlist.Count; i++)
@@ -408,6 +409,12 @@ namespace PowerAutomateFlowGenerator
 
                                         var endTime1 = (string)token["endTime"];
                                         var startTime1 = (string)token["startTime"];
+                                        // A refresh still running has no end time yet; it counts
+                                        // as zero duration but still counts toward the divisor.
+                                        if (endTime1 == null)
+                                        {
+                                            endTime1 = startTime1;
+                                        }
                                         // Start and end times must match this exact format. If
                                         // either does not, ParseExact throws and the catch below
                                         // stops LoadData for all remaining datasets.
@@ -434,7 +441,8 @@ namespace PowerAutomateFlowGenerator
                                     var existingHistory = datasethistories.FirstOrDefault(history => history.RequestID == datasetId);
                                     // RefreshTime is the duration of the latest refresh only,
                                     // unlike AvgRefreshTime, which covers all returned refreshes.
-                                    var refreshTime = DateTime.ParseExact(endTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(startTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                    // It stays empty while that refresh is still running.
+                                    var refreshTime = endTime == null ? (TimeSpan?)null : DateTime.ParseExact(endTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(startTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
                                     if (existingHistory != null)
                                     {
@@ -515,7 +523,6 @@ namespace PowerAutomateFlowGenerator
                         }
                     }
                   
-                    FailedDatasets.Clear();
                     // The grid is bound only after a fixed three-second pause.
                     await Task.Delay(TimeSpan.FromSeconds(3));
                     dxg_datasetDetails.ItemsSource = datasethistories;

@@ -33,9 +33,7 @@ namespace PowerAutomateFlowGenerator
 
             try
             {
-                // The URL is built from the datasetID field, not from the datasetId parameter, so
-                // the request targets whatever dataset that field holds when the call is made.
-                string apiUrl = $"https://api.powerbi.com/v1.0/myorg/datasets/{datasetID}/refreshes";
+                string apiUrl = $"https://api.powerbi.com/v1.0/myorg/datasets/{datasetId}/refreshes";
                 using (HttpClient httpClient = new HttpClient())
                 {
                     httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
@@ -110,10 +108,9 @@ namespace PowerAutomateFlowGenerator
                                         Status = firstStatus,
                                         DatasetID = datasetId,
                                     };
-                                    // DateTime.TryParse uses the current culture, unlike the exact
-                                    // parses above. If the text does not parse, StartDate stays
-                                    // unset.
-                                    if (DateTime.TryParse(firstStartTime, out DateTime parsedInProgressStart))
+                                    // The service's month-first times are read with the invariant
+                                    // culture. If the text does not parse, StartDate stays unset.
+                                    if (DateTime.TryParse(firstStartTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedInProgressStart))
                                     {
                                         inProgressMonthly.StartDate = parsedInProgressStart;
                                     }
@@ -147,7 +144,7 @@ namespace PowerAutomateFlowGenerator
                                         Status = firstStatus,
                                         DatasetID = datasetId,
                                     };
-                                    if (DateTime.TryParse(firstStartTime, out DateTime parsedFirstStart))
+                                    if (DateTime.TryParse(firstStartTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedFirstStart))
                                     {
                                         // In this branch the parsed start time is stored in
                                         // EndDate, whereas the branch above stores it in
@@ -248,16 +245,16 @@ namespace PowerAutomateFlowGenerator
                                     {
                                         Type = refreshType,
                                         Status = refreshStatus,
-                                        DatasetID = datasetID,
+                                        DatasetID = datasetId,
                                     };
-                                    if (DateTime.TryParse(startTimestamp, out DateTime parsedStartTimestamp))
+                                    if (DateTime.TryParse(startTimestamp, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedStartTimestamp))
                                     {
                                         scheduledMonthly.StartDate = parsedStartTimestamp;
 
                                     }
 
 
-                                    if (DateTime.TryParse(endTimestamp, out DateTime parsedEndTimestamp))
+                                    if (DateTime.TryParse(endTimestamp, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedEndTimestamp))
                                     {
                                         scheduledMonthly.EndDate = parsedEndTimestamp;
                                     }
@@ -280,10 +277,8 @@ namespace PowerAutomateFlowGenerator
                     // call stay in front of them.
                     if (recentFlow == null)
                     {
-                        // Uses the datasetName and datasetID fields rather than the method
-                        // parameters.
-                        emailBody.RefreshDetails.Add(datasetName);
-                        emailBody.RefreshDetails.Add(datasetID);
+                        emailBody.RefreshDetails.Add(datasetname);
+                        emailBody.RefreshDetails.Add(datasetId);
                         emailBody.RefreshDetails.Add("No Data");
                         emailBody.RefreshDetails.Add("No Data");
                         emailBody.RefreshDetails.Add("No Data");
@@ -296,7 +291,7 @@ namespace PowerAutomateFlowGenerator
                             RefreshTime = TimeSpan.Zero,
                             StartDate = null,
                             EndDate = null,
-                            DatasetID = datasetID
+                            DatasetID = datasetId
 
                         };
 
@@ -650,6 +645,7 @@ namespace PowerAutomateFlowGenerator
                     smtpClient.Credentials = new System.Net.NetworkCredential(smtpUsername, smtpPassword);
 
                     // Both branches send one message to each listed recipient.
+                    bool allMailsSent = true;
                     if (isMorethanThreshold == true)
                     {
 
@@ -698,6 +694,7 @@ namespace PowerAutomateFlowGenerator
                                     // A failed send is logged and the loop moves on, so one bad
                                     // address does not stop the rest.
                                     logger.LogError(ex, "Sends email to Recipients on User Consent");
+                                    allMailsSent = false;
                                 }
                             }
 
@@ -749,8 +746,10 @@ namespace PowerAutomateFlowGenerator
                                 {
                                     smtpClient.Send(mailMessage);
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    logger.LogError(ex, "SendEmail");
+                                    allMailsSent = false;
                                 }
                             }
                         }
@@ -772,10 +771,14 @@ namespace PowerAutomateFlowGenerator
                     emailBody.RefreshDetails.Clear();
                     emailBodyContentBuilder.Clear();
                     emailBody.Body = null;
-                    if (showmessagebox)
+                    if (showmessagebox && allMailsSent)
                     {
 
                         MessageBoxHelper.ShowMessageInformation("Mails have been sent. Please check your inbox for more information.", "Information");
+                    }
+                    else if (showmessagebox)
+                    {
+                        MessageBoxHelper.ShowMessageWarning("Some mails could not be sent. Please check the SMTP settings.", "Warning");
                     }
 
                 }

@@ -117,13 +117,14 @@ namespace PowerAutomateFlowGenerator
                                         // Both times must match "MM/dd/yyyy HH:mm:ss" exactly, or
                                         // ParseExact throws and the catch below only logs it. For
                                         // example, a start of 01/05/2024 10:00:00 and an end of
-                                        // 01/05/2024 10:03:30 give 00:03:30.
-                                        RefreshTimeForHistory = DateTime.ParseExact(endTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(startTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        // 01/05/2024 10:03:30 give 00:03:30. An entry with no end
+                                        // time has no duration.
+                                        RefreshTimeForHistory = endTime == null ? (TimeSpan?)null : DateTime.ParseExact(endTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(startTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                         StatusTimeForHistory = status;
                                     }
 
-                                    // RefreshTime is parsed again here for every entry. A failed
-                                    // entry with a null endTime would throw at this point.
+                                    // RefreshTime is parsed again here for every entry. An entry
+                                    // with a null endTime, such as a failed one, has none.
                                     RefreshHistoryModel refreshHistory = new RefreshHistoryModel
                                     {
                                         DataSetId = selectedDatasetId,
@@ -131,7 +132,7 @@ namespace PowerAutomateFlowGenerator
                                         Id = id,
                                         StartTime = startTime,
                                         EndTime = endTime,
-                                        RefreshTime = DateTime.ParseExact(endTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(startTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
+                                        RefreshTime = endTime == null ? (TimeSpan?)null : DateTime.ParseExact(endTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(startTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
                                         Status = status,
                                         ServiceExceptionJson = errorCode,
                                         Reason = reason,
@@ -429,8 +430,7 @@ namespace PowerAutomateFlowGenerator
                 // The question is asked before the token check, so the user answers even if the
                 // login has expired.
                 MessageBoxResult messageBox = System.Windows.MessageBox.Show("You are about to Refresh " + ListofDatasets.Count.ToString() + " Datasets at a time. Do you want to continue?", "Confirmation", System.Windows.MessageBoxButton.YesNo);
-                // The splash screen is turned on before the token check. If the token comes back
-                // empty, nothing in this method turns it off.
+                // The splash screen is turned on before the token check and turned off in finally.
                 loadingscreen.IsSplashScreenShown = true;
                 accessToken = CheckAndRefreshAccessToken(accessToken);
                 if (!string.IsNullOrEmpty(accessToken))
@@ -484,6 +484,7 @@ namespace PowerAutomateFlowGenerator
             {
                 // This clears the single-history builder, not the bulk one.
                 emailBodyContentBuilder.Clear();
+                loadingscreen.IsSplashScreenShown = false;
             }
 
         }

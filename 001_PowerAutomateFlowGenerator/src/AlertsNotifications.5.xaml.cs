@@ -47,9 +47,9 @@ namespace PowerAutomateFlowGenerator
                                 var datasetName = CheckBoxData.CheckedDatasetNames[i];
                                 loadingscreen.IsSplashScreenShown = true;
                                 var envuri = "https://api.powerbi.com/v1.0/myorg/datasets/" + datasetId + "/refreshes";
-                                HttpClient client = new HttpClient();
+                                using HttpClient client = new HttpClient();
                                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                                var response = await client.GetAsync(envuri);
+                                using var response = await client.GetAsync(envuri);
                                 if (response.IsSuccessStatusCode)
                                 {
                                     var jsonContent = await response.Content.ReadAsStringAsync();
@@ -66,12 +66,11 @@ namespace PowerAutomateFlowGenerator
                                     var todayRefreshAttempts = flowsArray.Where(attempt => DateTime.Parse(attempt["startTime"].ToString()) >= today).ToList().Count();
                                     // The consecutive-failure check only looks at the three newest
                                     // entries, and only runs when there are at least three. With
-                                    // fewer entries, isConsecutiveFailed keeps whatever value the
-                                    // previous dataset in the loop left in it.
+                                    // fewer entries, isConsecutiveFailed stays false.
+                                    isConsecutiveFailed = false;
                                     if (flowsArray.Count >= 3)
                                     {
                                         var failureCount = 0;
-                                        isConsecutiveFailed = false;
                                         // failureCount resets on any non-failed entry, so the flag
                                         // is set only when entries 0, 1 and 2 are all "Failed".
                                         // For example, Failed, Completed, Failed gives counts 1,
@@ -93,15 +92,11 @@ namespace PowerAutomateFlowGenerator
                                             }
                                         }
                                     }
-                                    // The POST goes out before the daily limit is tested. When
-                                    // todayRefreshAttempts is 8 or more, the refresh has still
-                                    // been requested; only the grid update and status message are
-                                    // skipped and the error branch runs.
-                                    var refreshResponse = await client.PostAsync(envuri, null);
-                                    // Both conditions must hold to update a grid. A rejected POST
-                                    // and eight or more attempts today both land in the same error
+                                    // The daily limit is tested first, so no refresh is requested
+                                    // when todayRefreshAttempts is 8 or more. A rejected POST and
+                                    // eight or more attempts today both land in the same error
                                     // branch.
-                                    if (refreshResponse.IsSuccessStatusCode && todayRefreshAttempts < 8)
+                                    if (todayRefreshAttempts < 8 && (await client.PostAsync(envuri, null)).IsSuccessStatusCode)
                                     {
                                         // The grids are searched in order: scheduled first, then
                                         // non-scheduled, then monthly. A dataset found in more
@@ -621,8 +616,8 @@ namespace PowerAutomateFlowGenerator
                     smtpClient.EnableSsl = true;
                     smtpClient.Credentials = new NetworkCredential(smtpUsername, smtpPassword);
                     Shareworkspace shareworkspace = new Shareworkspace();
-                    // The admin check runs for every message sent. When it is true, a second
-                    // notice goes to the logged-in user after the main email.
+                    // The admin check runs for every message sent. When it is true and a report
+                    // is shared, a second notice goes to the logged-in user after the main email.
                     await shareworkspace.isUserWorkspaceAdmin();
                     isAdmin = shareworkspace.isAdmin;
                     using (MailMessage mailMessage = new MailMessage())
@@ -680,11 +675,11 @@ namespace PowerAutomateFlowGenerator
                                 }
                             }
                             await smtpClient.SendMailAsync(mailMessage);
-                            if (isAdmin)
+                            if (isAdmin && shareDownloadedFile)
                             {
-                                // The same message object is reused for the admin notice, so the
-                                // attachment and the first recipient are removed before the second
-                                // send.
+                                // Only a shared report is reported to the admin. The same message
+                                // object is reused for that notice, so the attachment and the
+                                // first recipient are removed before the second send.
                                 mailMessage.Attachments.Clear();
                                 mailMessage.To.Clear();
                                 mailMessage.To.Add(LoginMain.usersDetails.EmailId);

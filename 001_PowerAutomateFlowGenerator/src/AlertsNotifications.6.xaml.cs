@@ -756,8 +756,9 @@ namespace PowerAutomateFlowGenerator
                                             // Recipients are mailed one at a time, awaiting each
                                             // send.
                                             await SendEmailAlertEntry(emailBody, item);
-                                            if (File.Exists(tempFolderPath)) { Directory.Delete(tempFolderPath, true); }
                                         }
+                                        // The export is removed once every recipient has had it.
+                                        if (Directory.Exists(tempFolderPath)) { Directory.Delete(tempFolderPath, true); }
                                         loadingscreen.IsSplashScreenShown = false;
                                         shareDownloadedFile = false;
                                         MessageBox.Show("Mails have been sent. Please check your inbox for more information.", "Email Sent", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -876,15 +877,17 @@ namespace PowerAutomateFlowGenerator
                             MessageBox.Show("Failed to fetch All Datasets. Status code: " + response.StatusCode.ToString() + "\n Recheck your WorkspaceID");
                             await Task.Delay(TimeSpan.FromSeconds(3));
                         }
-                        // The cursor and splash are reset only on this path. If an exception is
-                        // thrown, they are left as wait and shown.
-                        this.Cursor = System.Windows.Input.Cursors.Arrow;
-                        loadingscreen.IsSplashScreenShown = false;
                     }
                 }
                 catch (Exception ex)
                 {
                     logger.LogError(ex, "GetAllDatasets_Admin");
+                }
+                finally
+                {
+                    // Reset on every path, including an empty token and an exception.
+                    this.Cursor = System.Windows.Input.Cursors.Arrow;
+                    loadingscreen.IsSplashScreenShown = false;
                 }
             }
         }

@@ -57,8 +57,8 @@ namespace PowerAutomateFlowGenerator
 
                         string unUsedDetails = null;
 
-                        // URL to fetch all workspaces
-                        var groupsUrl = $"https://api.powerbi.com/v1.0/myorg/admin/groups?$top=100";
+                        // URL to fetch all workspaces; 5000 is the most the service returns at once.
+                        var groupsUrl = $"https://api.powerbi.com/v1.0/myorg/admin/groups?$top=5000";
 
                         // Call the Workspaces/Admin API to get all workspaces
                         var workspacesResponse = await httpClient.GetAsync(groupsUrl);
@@ -96,7 +96,7 @@ namespace PowerAutomateFlowGenerator
                                     // the grid shows the last saved cache instead, and the method
                                     // returns before reaching the save at the end, so that cache
                                     // file is kept as it was.
-                                    if (unusedArtifacts_Response.StatusCode.ToString() == "429")
+                                    if ((int)unusedArtifacts_Response.StatusCode == 429)
                                     {
                                         if (unusedArtifacts_Response.Headers.TryGetValues("Retry-After", out IEnumerable<string> values))
                                         {
@@ -177,6 +177,8 @@ namespace PowerAutomateFlowGenerator
                             }
 
                             MessageBox.Show("Failed to fetch UnUsed Details. Status code: " + workspacesResponse.StatusCode.ToString());
+                            // The last saved cache is kept, as on the Retry-After path.
+                            return;
                         }
 
                         // Call the method to save data
@@ -186,8 +188,13 @@ namespace PowerAutomateFlowGenerator
                 catch (Exception ex)
                 {
                     logger.LogError(ex, "tab_UnUsedDetails_Admin_Loaded");
-                    // Only the splash screen is hidden here; the cursor is not reset on this path.
                     loadingscreen.IsSplashScreenShown = false;
+                }
+                finally
+                {
+                    // The early returns for a throttled or refused request land here too.
+                    loadingscreen.IsSplashScreenShown = false;
+                    Cursor = Cursors.Arrow;
                 }
             }
         }
@@ -392,12 +399,14 @@ namespace PowerAutomateFlowGenerator
 
                         // Throttling falls back to the cached dashboard list and returns early,
                         // which also skips loading report subscriptions.
-                        if (dashboardResponse.StatusCode.ToString() == "429")
+                        if ((int)dashboardResponse.StatusCode == 429)
                         {
                             if (dashboardResponse.Headers.TryGetValues("Retry-After", out IEnumerable<string> values))
                             {
                                 List<DashboardSubscription_Admin> dashSub = LoadDashboarsSubscriptionFromJson();
                                 dxg_SubscriptionDetails.ItemsSource = dashSub;
+                                Cursor = System.Windows.Input.Cursors.Arrow;
+                                loadingscreen.IsSplashScreenShown = false;
 
                                 return;
                             }
@@ -409,6 +418,8 @@ namespace PowerAutomateFlowGenerator
                                 var jsonContent_dashb = await dashboardResponse.Content.ReadAsStringAsync();
                                 var data_Dash = JObject.Parse(jsonContent_dashb);
                                 var dashboards = (JArray)data_Dash["value"];
+                                // Subscriptions are listed once each; a dashboard may have several.
+                                var listedSubscriptionIds = new HashSet<string>();
 
                                 foreach (var dashboard in dashboards)
                                 {
@@ -456,6 +467,8 @@ namespace PowerAutomateFlowGenerator
                                                 // and the catch then ends the whole load.
                                                 string OwnerEmail_Admin = (string)subscription["owner"]["emailAddress"];
                                                 JArray users = (JArray)subscription["users"];
+                                                // A subscription without users lists no recipients.
+                                                Email_Admin = null;
                                                 if (users.Count > 0)
                                                 {
                                                     List<string> emailAddresses = new List<string>();
@@ -470,11 +483,11 @@ namespace PowerAutomateFlowGenerator
                                                     Email_Admin = string.Join(",", emailAddresses);
                                                 }
 
-                                                // Check if DashboardSubscriptionList already contains an entry with the same ArtifactDashID
+                                                // Check if this subscription is already listed
 
-                                                if (DashboardSubscriptionList.Any(sub => sub.ArtifactID_Admin == ArtifactDashID))
+                                                if (!listedSubscriptionIds.Add((string)subscription["id"]))
                                                 {
-                                                    Console.WriteLine($"DashboardSubscriptionList already contains ArtifactID: {ArtifactDashID}");
+                                                    Console.WriteLine($"DashboardSubscriptionList already contains subscription: {subscription["id"]}");
                                                 }
                                                 else
                                                 {
@@ -512,6 +525,9 @@ namespace PowerAutomateFlowGenerator
                 catch (Exception ex)
                 {
                     logger.LogError(ex, "tab_Subscriptions_Loaded");
+                    Cursor = System.Windows.Input.Cursors.Arrow;
+                    loadingscreen.IsSplashScreenShown = false;
+                    MessageBox.Show("Failed to load Dashboard Subscriptions: " + ex.Message);
                 }
             }
 
@@ -546,9 +562,9 @@ namespace PowerAutomateFlowGenerator
                     DefaultRequestHeaders = { { "Authorization", "Bearer " + accessToken } }
                 }.GetAsync(reportsUrl);
 
-                // Throttling shows the cached report list and returns, leaving the wait cursor and
-                // splash screen as they were set above.
-                if (reports_Response.StatusCode.ToString() == "429")
+                // Throttling shows the cached report list and returns; finally resets the wait
+                // cursor and splash screen.
+                if ((int)reports_Response.StatusCode == 429)
                 {
                     if (reports_Response.Headers.TryGetValues("Retry-After", out IEnumerable<string> values))
                     {
@@ -565,6 +581,8 @@ namespace PowerAutomateFlowGenerator
                         var jsonContent_reports = await reports_Response.Content.ReadAsStringAsync();
                         var data_Reports = JObject.Parse(jsonContent_reports);
                         var reports = (JArray)data_Reports["value"];
+                        // Subscriptions are listed once each; a report may have several.
+                        var listedSubscriptionIds = new HashSet<string>();
 
                         foreach (var report in reports)
                         {
@@ -606,6 +624,8 @@ namespace PowerAutomateFlowGenerator
 
                                         string OwnerEmail_Admin = (string)subscription["owner"]["emailAddress"];
                                         JArray users = (JArray)subscription["users"];
+                                        // A subscription without users lists no recipients.
+                                        Email_Admin = null;
                                         if (users.Count > 0)
                                         {
                                             List<string> emailAddresses = new List<string>();
@@ -617,11 +637,11 @@ namespace PowerAutomateFlowGenerator
                                             Email_Admin = string.Join(",", emailAddresses);
                                         }
 
-                                        // Check if ReportSubscriptionList already contains an entry with the same ArtifactDashID
+                                        // Check if this subscription is already listed
 
-                                        if (ReportSubscriptionList.Any(sub => sub.ArtifactID_Admin == ArtifactDashID))
+                                        if (!listedSubscriptionIds.Add((string)subscription["id"]))
                                         {
-                                            Console.WriteLine($"ReportSubscriptionList already contains ArtifactID: {ArtifactDashID}");
+                                            Console.WriteLine($"ReportSubscriptionList already contains subscription: {subscription["id"]}");
                                         }
                                         else
                                         {
@@ -649,6 +669,12 @@ namespace PowerAutomateFlowGenerator
             catch (Exception ex)
             {
                 logger.LogError(ex, "GetReportSubscriptionDetails");
+                MessageBox.Show("Failed to load Report Subscriptions: " + ex.Message);
+            }
+            finally
+            {
+                Cursor = System.Windows.Input.Cursors.Arrow;
+                loadingscreen.IsSplashScreenShown = false;
             }
         }
 

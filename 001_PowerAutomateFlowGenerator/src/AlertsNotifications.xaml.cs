@@ -524,8 +524,9 @@ namespace PowerAutomateFlowGenerator
                                                             ClearAll();
                                                             // Add the number of months to the end date
                                                             var updatedEndDate = EndDate.AddMonths(int.Parse(Occurance));
-                                                            // This sets EndDate on the parsed object in memory.
+                                                            // The new EndDate is saved back to the alert file.
                                                             jsonObject["EndDate"] = updatedEndDate;
+                                                            File.WriteAllText(filePath, jsonObject.ToString());
                                                             break;
                                                         }
                                                     }
@@ -596,10 +597,10 @@ namespace PowerAutomateFlowGenerator
 
                                 else if (reccurence == "Weekly" || reccurence == "WorkDays(Mon-Fri)" || reccurence == "Monthly")
                                 {
-                                    // Weekly, WorkDays and Monthly only need the same hour with
-                                    // the minute at or past the start minute, so either tick
-                                    // within that hour can match.
-                                    if (reccurence == "Weekly" && currentDate.Date <= EndDate.Date && currentDate.Hour == startTime.Hour && startTime.Minute <= currentDate.Minute)
+                                    // Weekly, WorkDays and Monthly need the same hour with the
+                                    // minute within 30 minutes from the start minute, so only one
+                                    // half-hourly tick matches.
+                                    if (reccurence == "Weekly" && currentDate.Date <= EndDate.Date && currentDate.Hour == startTime.Hour && startTime.Minute <= currentDate.Minute && currentDate.Minute < startTime.Minute + 30)
                                     {
                                         // On a 7-day multiple the stored text is mailed. On other
                                         // days, history is added to the text file near the end of
@@ -616,14 +617,14 @@ namespace PowerAutomateFlowGenerator
 
                                             // The text file is named after Occurance and sits in
                                             // the same subfolder. If it is missing it is created
-                                            // empty, and the break then leaves the loop over
-                                            // files, so the remaining alerts in this folder wait
-                                            // for the next tick.
+                                            // empty, and this alert is skipped without mail: the
+                                            // builder is cleared and the next alert file follows.
                                             string filePath_Alerts = mainSubfolderPath + "\\" + Occurance + ".txt";
                                             if (!File.Exists(filePath_Alerts))
                                             {
                                                 File.WriteAllText(filePath_Alerts, string.Empty);
-                                                break;
+                                                ClearAll();
+                                                continue;
                                             }
 
                                             string textContent = File.ReadAllText(filePath_Alerts);
@@ -631,9 +632,10 @@ namespace PowerAutomateFlowGenerator
                                             // Check if textContent is empty
                                             if (string.IsNullOrEmpty(textContent))
                                             {
-                                                // An empty stored file also ends the loop over files
+                                                // An empty stored file also skips this alert
                                                 // without sending mail.
-                                                break;
+                                                ClearAll();
+                                                continue;
                                             }
 
                                             emailBodyContentBuilder_Alerts.Append(textContent);
@@ -661,11 +663,10 @@ namespace PowerAutomateFlowGenerator
                                             // Get the current time
                                             TimeSpan currentTime = DateTime.Now.TimeOfDay;
 
-                                            // True from 23:00 on, and also after 23:30, when the
-                                            // difference turns negative. For example, 22:45 gives
-                                            // 45 minutes (no), 23:10 gives 20 (yes) and 23:50
-                                            // gives -20 (yes).
-                                            if (targetTime - currentTime <= TimeSpan.FromMinutes(30))
+                                            // True from 23:30 on, so of the half-hourly ticks only
+                                            // the 23:30 one stores the day's history. For example,
+                                            // 23:00 (no) and 23:30 (yes).
+                                            if (currentTime >= targetTime)
                                             {
                                                 // Call RefreshHistoryforSchAlert and append the result to the text file
                                                 string refreshHistoryResult = await RefreshHistoryforSchAlert(DatasetID, DatasetName);
@@ -684,11 +685,12 @@ namespace PowerAutomateFlowGenerator
                                         }
                                     }
 
-                                    else if (reccurence == "WorkDays(Mon-Fri)" && currentDate.Date <= EndDate.Date && currentDate.Hour == startTime.Hour && startTime.Minute <= currentDate.Minute)
+                                    else if (reccurence == "WorkDays(Mon-Fri)" && currentDate.Date <= EndDate.Date && currentDate.Hour == startTime.Hour && startTime.Minute <= currentDate.Minute && currentDate.Minute < startTime.Minute + 30)
                                     {
-                                        // Counts calendar days, not weekdays, so the send falls
-                                        // every fifth calendar day from StartDate.
-                                        if (daysDifference % 5 == 0)
+                                        // Counts Monday-to-Friday days from StartDate, so the send
+                                        // falls on every fifth work day and never on a weekend.
+                                        int workDaysDifference = Enumerable.Range(0, Math.Max(daysDifference, 0)).Count(day => StartDate.AddDays(day).DayOfWeek != DayOfWeek.Saturday && StartDate.AddDays(day).DayOfWeek != DayOfWeek.Sunday);
+                                        if (workDaysDifference % 5 == 0 && currentDate.DayOfWeek != DayOfWeek.Saturday && currentDate.DayOfWeek != DayOfWeek.Sunday)
                                         {
                                             string refreshHistoryResult = await RefreshHistoryforSchAlert(DatasetID, DatasetName);
                                             emailBodyContentBuilder_Alerts.Append(refreshHistoryResult);
@@ -702,25 +704,19 @@ namespace PowerAutomateFlowGenerator
                                             if (!File.Exists(filePath_Alerts))
                                             {
                                                 File.WriteAllText(filePath_Alerts, string.Empty);
-                                                break;
+                                                ClearAll();
+                                                continue;
                                             }
 
                                             string textContent = File.ReadAllText(filePath_Alerts);
                                             // Check if textContent is empty
                                             if (string.IsNullOrEmpty(textContent))
                                             {
-                                                break;
+                                                ClearAll();
+                                                continue;
                                             }
 
                                             emailBodyContentBuilder_Alerts.Append(textContent);
-
-                                            foreach (string email in alertEmailList)
-                                            {
-                                                await SendEmail_Common(email, subj, Header1, emailBodyContentBuilder_Alerts);
-                                            }
-
-                                            ClearAll();
-
 
                                             foreach (string email in alertEmailList)
                                             {
@@ -744,7 +740,7 @@ namespace PowerAutomateFlowGenerator
                                             // Get the current time
                                             TimeSpan currentTime = DateTime.Now.TimeOfDay;
 
-                                            if (targetTime - currentTime <= TimeSpan.FromMinutes(30))
+                                            if (currentTime >= targetTime)
                                             {
                                                 // Call RefreshHistoryforSchAlert and append the result to the text file
                                                 string refreshHistoryResult = await RefreshHistoryforSchAlert(DatasetID, DatasetName);
@@ -762,7 +758,7 @@ namespace PowerAutomateFlowGenerator
                                         }
                                     }
 
-                                    else if (reccurence == "Monthly" && currentDate.Date <= EndDate.Date && currentDate.Hour == startTime.Hour && startTime.Minute <= currentDate.Minute)
+                                    else if (reccurence == "Monthly" && currentDate.Date <= EndDate.Date && currentDate.Hour == startTime.Hour && startTime.Minute <= currentDate.Minute && currentDate.Minute < startTime.Minute + 30)
                                     {
                                         // Uses a 30-day step from StartDate, not calendar months.
                                         if (daysDifference % 30 == 0) // 30 days approx..
@@ -778,23 +774,18 @@ namespace PowerAutomateFlowGenerator
                                             if (!File.Exists(outputFileMonth))
                                             {
                                                 File.WriteAllText(outputFileMonth, string.Empty);
-                                                break;
+                                                ClearAll();
+                                                continue;
                                             }
 
                                             string textContent = File.ReadAllText(outputFileMonth);
                                             // Check if textContent is empty
                                             if (string.IsNullOrEmpty(textContent))
                                             {
-                                                break;
+                                                ClearAll();
+                                                continue;
                                             }
                                             emailBodyContentBuilder_Alerts.Append(textContent);
-
-                                            foreach (string email in alertEmailList)
-                                            {
-                                                await SendEmail_Common(email, subj, Header1, emailBodyContentBuilder_Alerts);
-                                            }
-
-                                            ClearAll();
 
                                             foreach (string email in alertEmailList)
                                             {
@@ -818,7 +809,7 @@ namespace PowerAutomateFlowGenerator
                                             // Get the current time
                                             TimeSpan currentTime = DateTime.Now.TimeOfDay;
 
-                                            if (targetTime - currentTime <= TimeSpan.FromMinutes(30))
+                                            if (currentTime >= targetTime)
                                             {
                                                 // Call RefreshHistoryforSchAlert and append the result to the text file
                                                 string refreshHistoryResult = await RefreshHistoryforSchAlert(DatasetID, DatasetName);
@@ -840,7 +831,7 @@ namespace PowerAutomateFlowGenerator
                                         // Reached when a Weekly, WorkDays or Monthly alert is
                                         // outside its send hour. After EndDate, the JSON and its
                                         // text file move to the completed folder. Otherwise,
-                                        // history is added to the text file on every tick.
+                                        // history is added to the text file at the 23:30 tick.
                                         if (currentDate.Date > EndDate.Date)
                                         {
                                             // Moving the JSON and TXT files to the completed folders
@@ -879,17 +870,20 @@ namespace PowerAutomateFlowGenerator
                                             break;
                                         }
 
-                                        // Call RefreshHistoryforSchAlert and append the result to the text file
-                                        string refreshHistoryResult = await RefreshHistoryforSchAlert(DatasetID, DatasetName);
-                                        string outputFile = mainSubfolderPath + "\\" + Occurance + ".txt";
+                                        if (DateTime.Now.TimeOfDay >= new TimeSpan(23, 30, 0))
+                                        {
+                                            // Call RefreshHistoryforSchAlert and append the result to the text file
+                                            string refreshHistoryResult = await RefreshHistoryforSchAlert(DatasetID, DatasetName);
+                                            string outputFile = mainSubfolderPath + "\\" + Occurance + ".txt";
 
-                                        // Append the result to the text file
-                                        if (File.Exists(outputFile))
-                                            File.AppendAllText(outputFile, refreshHistoryResult);
-                                        else
-                                            File.WriteAllText(outputFile, refreshHistoryResult);
+                                            // Append the result to the text file
+                                            if (File.Exists(outputFile))
+                                                File.AppendAllText(outputFile, refreshHistoryResult);
+                                            else
+                                                File.WriteAllText(outputFile, refreshHistoryResult);
 
-                                        ClearAll();
+                                            ClearAll();
+                                        }
                                     }
                                 }
                                 else
@@ -961,7 +955,7 @@ namespace PowerAutomateFlowGenerator
 
                                     // The same near-midnight window as above. Each stored snapshot
                                     // here starts with the current date line.
-                                    if (targetTime - currentTime <= TimeSpan.FromMinutes(30))
+                                    if (currentTime >= targetTime)
                                     {
                                         StringBuilder  builder = new StringBuilder();
                                         builder.AppendLine("Data as on Date:" + currentDate.ToString());
