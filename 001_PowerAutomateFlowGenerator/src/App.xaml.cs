@@ -69,7 +69,9 @@ namespace PowerAutomateFlowGenerator
                 {
                     // Construction errors are caught and logged only, which leaves
                     // _keyVaultManager null.
-                    _keyVaultManager = new KeyVaultManager("https://poweriq-vault.example/", "<tenant-id>", "<client-id>", "<client-secret>");
+                    // The vault's address and sign-in come from the appSettings of App.config.
+                    var settings = System.Configuration.ConfigurationManager.AppSettings;
+                    _keyVaultManager = new KeyVaultManager(settings["KeyVaultUri"], settings["KeyVaultTenantId"], settings["KeyVaultClientId"], settings["KeyVaultClientSecret"]);
 
                 }
                 catch (Exception ex)
@@ -87,7 +89,7 @@ namespace PowerAutomateFlowGenerator
             try
             {
                 // A failure to read the secret shuts the app down. A failure to connect afterwards
-                // is only logged, and CommonService stays null.
+                // is logged and shown, and CommonService stays null.
                 var mongoDbConnectionString = await _keyVaultManager.GetSecretAsync("AzureCosmosDBConnectionString");
                 try
                 {
@@ -97,6 +99,7 @@ namespace PowerAutomateFlowGenerator
                 catch (Exception ex)
                 {
                     logger.LogError(ex, "MongoDB Connection attempt using connection string");
+                    MessageBoxHelper.ShowMessageError("PowerIQ could not connect to its database. Please try again later.", "Error");
                 }
             }
             catch (Exception ex)

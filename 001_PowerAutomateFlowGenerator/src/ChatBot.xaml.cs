@@ -227,8 +227,8 @@ namespace PowerAutomateFlowGenerator
         }
 
         /// <summary>
-        /// The send itself is caught in its own try, so a failed SMTP send is only logged and still
-        /// returns true; only setup failures return false.
+        /// The send itself is caught in its own try, so a failed SMTP send is logged there and then
+        /// returns false, like a setup failure.
         /// </summary>
         private async Task<bool> SendEmail(List<string> conversation, string ticketNumber)
         {
@@ -294,6 +294,7 @@ namespace PowerAutomateFlowGenerator
                 catch (Exception ex)
                 {
                     logger.LogError(ex,"ChatBot Send Inner Email MEhtod");
+                    throw;
                 }
                 
                 MessageBoxHelper.ShowMessageInformation("Email sent successfully", "Information");

@@ -249,7 +249,9 @@ namespace PowerAutomateFlowGenerator
             string filePath = Path.Combine(AlertsNotifications.rootFolderPath, clientName);
             if (!Directory.Exists(filePath))
             {
-                System.Windows.MessageBox.Show(" sorry We couldn't find any alerts for your account.   ");
+                // Called once per dataset, so the message is shown for the first dataset only.
+                if (configDatasetList_data.Count <= 1)
+                    System.Windows.MessageBox.Show(" sorry We couldn't find any alerts for your account.   ");
                 return;
             }
 
@@ -334,7 +336,7 @@ namespace PowerAutomateFlowGenerator
                         }
                     }
                 }
-                else { System.Windows.MessageBox.Show(" Sorry we couldn't find any alerts for your account.   "); }
+                else if (configDatasetList_data.Count <= 1) { System.Windows.MessageBox.Show(" Sorry we couldn't find any alerts for your account.   "); }
             }
         }
         /// <summary>
@@ -478,7 +480,9 @@ namespace PowerAutomateFlowGenerator
                                 // entirely. It does not appear in the grid.
                                 if (response2.IsSuccessStatusCode)
                                 {
-                                    var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                                    // The service's times are month-first, so they are read with the
+                                    // invariant culture whatever the user's culture is.
+                                    var culture = CultureInfo.InvariantCulture;
                                     var responseContent2 = await response2.Content.ReadAsStringAsync();
                                     var responseObj2 = JObject.Parse(responseContent2);
                                     var refreshlist = (JArray)responseObj2["value"];
@@ -492,13 +496,15 @@ namespace PowerAutomateFlowGenerator
                                         string StartTime = (string)responseObj3["startTime"];
                                         string EndTime = (string)responseObj3["endTime"];
 
-                                        // Attempt to parse the datetime string using the current culture's formatting
+                                        // Attempt to parse the datetime string
                                         if (DateTime.TryParse(StartTime, culture, DateTimeStyles.None, out DateTime parsedStartTime) &&
                                             DateTime.TryParse(EndTime, culture, DateTimeStyles.None, out DateTime parsedEndTime))
                                         {
                                             RefreshTime = parsedEndTime - parsedStartTime;
                                         }
-                                        else
+                                        // A refresh still running has no end time and keeps a zero
+                                        // duration.
+                                        else if (EndTime != null)
                                         {
                                             // Parsing failed, use InvariantCulture instead
                                             parsedStartTime = DateTime.ParseExact(StartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
@@ -544,11 +550,15 @@ namespace PowerAutomateFlowGenerator
                                     ttblist.Add(combined_ted_time);
                                 }
                             }
-                            // The spinner is hidden only on this path and in the branches below.
-                            // When the dataset request fails, the splash stays set.
+                            // The spinner is hidden on this path and in the branches below.
                             UI_Instance.dataGrid.ItemsSource = ttblist;
                             UI_Instance.Config_loadingscreen.IsSplashScreenShown = false;
                             return;
+                        }
+                        else
+                        {
+                            System.Windows.MessageBox.Show("Failed to fetch datasets. Status code: " + response1.StatusCode);
+                            UI_Instance.Config_loadingscreen.IsSplashScreenShown = false;
                         }
                     }
                     else

@@ -52,48 +52,56 @@ namespace PowerAutomateFlowGenerator
             }
             else if(!string.IsNullOrEmpty(userEmail))
             {
-                using (var client = new HttpClient())
+                try
                 {
+                    using (var client = new HttpClient())
+                    {
                     
-                    string apiUrl = $"https://api.powerbi.com/v1.0/myorg/groups/{AlertsNotifications.selectedWorkspaceID}/users";
+                        string apiUrl = $"https://api.powerbi.com/v1.0/myorg/groups/{AlertsNotifications.selectedWorkspaceID}/users";
 
                    
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", AlertsNotifications.accessToken);
-                    client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-                    string requestBody = $"{{ \"identifier\": \"{userEmail}\", \"principalType\": \"User\", \"groupUserAccessRight\": \"{Access}\" }}";
+                        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", AlertsNotifications.accessToken);
+                        client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+                        string requestBody = $"{{ \"identifier\": \"{userEmail}\", \"principalType\": \"User\", \"groupUserAccessRight\": \"{Access}\" }}";
 
-                    string deleteRequestBody = $"{{ \"emailAddress\": \"{userEmail}\", \"groupUserAccessRight\": \"{Access}\" }}";
+                        string deleteRequestBody = $"{{ \"emailAddress\": \"{userEmail}\", \"groupUserAccessRight\": \"{Access}\" }}";
 
                     
                        
-                        // The "None" choice sends the emailAddress-shaped body and the other roles
-                        // send the identifier-shaped body. The body choice and the verb choice
-                        // below must test the same string.
-                        using (HttpContent content = new StringContent(Access=="None"? deleteRequestBody : requestBody, Encoding.UTF8, "application/json"))
-                        {
-                            HttpResponseMessage response;
-
-                            // "None" is sent with POST and every other role with PUT. Both go to
-                            // the same workspace users URL.
-                            if (Access == "None")
+                            // The "None" choice sends the emailAddress-shaped body and the other roles
+                            // send the identifier-shaped body. The body choice and the verb choice
+                            // below must test the same string.
+                            using (HttpContent content = new StringContent(Access=="None"? deleteRequestBody : requestBody, Encoding.UTF8, "application/json"))
                             {
-                                response = await client.PostAsync(apiUrl, content);
-                            }
-                            else
-                                 response = await client.PutAsync(apiUrl, content);
+                                HttpResponseMessage response;
 
-                            // On a non-success status the dialog stays open and shows nothing, so
-                            // the user can retry or cancel.
-                            if (response.IsSuccessStatusCode)
-                            {
-                                // The caller compares previousaccess with the old role to decide
-                                // whether to mail. Closing raises Closed, which reloads the
-                                // workspace user list.
-                                previousaccess = Access;
-                                this.Close();
+                                // "None" is sent with POST and every other role with PUT. Both go to
+                                // the same workspace users URL.
+                                if (Access == "None")
+                                {
+                                    response = await client.PostAsync(apiUrl, content);
+                                }
+                                else
+                                     response = await client.PutAsync(apiUrl, content);
+
+                                // On a non-success status the dialog stays open and shows nothing, so
+                                // the user can retry or cancel.
+                                if (response.IsSuccessStatusCode)
+                                {
+                                    // The caller compares previousaccess with the old role to decide
+                                    // whether to mail. Closing raises Closed, which reloads the
+                                    // workspace user list.
+                                    previousaccess = Access;
+                                    this.Close();
+                                }
                             }
-                        }
                     
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AlertsNotifications.logger.LogError(ex, "SbtButton_Click");
+                    MessageBox.Show("Error : " + ex.Message);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -17,8 +18,8 @@ namespace PowerAutomateFlowGenerator
                 Content = iContent
             };
 
-            // A cancelled or timed-out send returns this empty response instead of throwing, so
-            // callers get a default-status message with no content.
+            // A cancelled or timed-out send returns a Request Timeout response instead of throwing,
+            // so callers see a failed status.
             HttpResponseMessage response = new HttpResponseMessage();
 
             try
@@ -27,7 +28,7 @@ namespace PowerAutomateFlowGenerator
             }
             catch (TaskCanceledException e)
             {
-
+                response = new HttpResponseMessage(HttpStatusCode.RequestTimeout) { RequestMessage = request };
             }
 
             return response;

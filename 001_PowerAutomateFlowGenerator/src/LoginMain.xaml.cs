@@ -432,7 +432,9 @@ namespace PowerAutomateFlowGenerator
             }
             catch (Exception ex)
             {
-                // Errors here are neither logged nor shown, and the loader is hidden by finally.
+                // Errors here are logged and shown, and the loader is hidden by finally.
+                logger.LogError(ex, "btn_ReMail");
+                MessageBoxHelper.ShowMessageError("It seems there was an issue while sending the email.Please try again later", "Error");
                 return;
             }
             finally

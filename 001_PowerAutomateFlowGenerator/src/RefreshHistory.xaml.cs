@@ -104,7 +104,8 @@ namespace PowerAutomateFlowGenerator
                     }
                     else
                     {
-                        DateTime startTime = DateTime.Parse(jToken["StartTime"].ToString());
+                        // Start times are month-first, so they are read with the invariant culture.
+                        DateTime startTime = DateTime.Parse(jToken["StartTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                         // A run counts as already stored when both RequestId and the parsed
                         // StartTime match, so repeated saves only add new runs.
@@ -113,7 +114,7 @@ namespace PowerAutomateFlowGenerator
                         && obj["RequestId"] != null
                         && obj["StartTime"] != null
                         && obj["RequestId"].ToString() == jToken["RequestId"].ToString()
-                        && DateTime.Equals(DateTime.Parse(obj["StartTime"].ToString()), startTime)
+                        && DateTime.Equals(DateTime.Parse(obj["StartTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture), startTime)
                         );
 
                         if (matchingPreviousRecord == null)
@@ -205,6 +206,9 @@ namespace PowerAutomateFlowGenerator
                                         smtpClient.Send(mailMessage);
 
                                         mailMessage.Attachments.Clear();
+                                        // Clear does not close the file, so the attachment is
+                                        // disposed here; its name is still read below.
+                                        attachment.Dispose();
 
                                         AlertsNotifications.emailBody.Body = "";
 

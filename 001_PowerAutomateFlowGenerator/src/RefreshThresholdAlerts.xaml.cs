@@ -104,11 +104,10 @@ namespace PowerAutomateFlowGenerator
                                 break;
                             }
                         }
-                        // Make the POST request and proceed if it's less than 8 times today to adhere api rate limitation
-                        HttpResponseMessage responsePost = await client.PostAsync(envuri, null);
+                        // Make the POST request only if it's less than 8 times today to adhere api rate limitation
                         // The else branch handles both cases: 8 or more attempts today, or a POST
                         // that did not succeed. Both get the same rate-limit message.
-                        if (todayRefreshAttempts < 8 && responsePost.IsSuccessStatusCode)
+                        if (todayRefreshAttempts < 8 && (await client.PostAsync(envuri, null)).IsSuccessStatusCode)
                         {
                             if (selectedIndex != -1)
                             {
@@ -117,7 +116,7 @@ namespace PowerAutomateFlowGenerator
                                 if (buttonName == "Refresh_dset")
                                 {
                                     // updated the Grid
-                                    var update = await GetUpdatedDatasethistory(datasetID, datasetName);
+                                    var update = await GetUpdatedDatasethistory(datasetID, datasetName) ?? throw new InvalidOperationException("The refresh history of " + datasetName + " could not be read.");
                                     // The service reports a refresh that is still running as
                                     // "Unknown". It is shown to the user as "In Progress".
                                     update.Status = update.Status == "Unknown" ? "In Progress" : update.Status;
@@ -165,7 +164,7 @@ namespace PowerAutomateFlowGenerator
                                 else if (buttonName == "ScheduleRefresh_dset")
                                 {
                                     // Get the value of the selected row
-                                    var updatedScheduledDataset = await GetUpdatedScheduledDatasethistory(datasetID, datasetName);
+                                    var updatedScheduledDataset = await GetUpdatedScheduledDatasethistory(datasetID, datasetName) ?? throw new InvalidOperationException("The refresh history of " + datasetName + " could not be read.");
                                     updatedScheduledDataset.Status = updatedScheduledDataset.Status == "Unknown" ? "In Progress" : updatedScheduledDataset.Status;
                                     if (updatedScheduledDataset.StartTime == "No Data")
                                     {
@@ -354,7 +353,6 @@ namespace PowerAutomateFlowGenerator
                         }
                         else
                         {
-                            string responseContent = await responsePost.Content.ReadAsStringAsync();
                             // The splash screen is hidden before the modal message so the message
                             // is not covered.
                             loadingscreen.IsSplashScreenShown = false;
@@ -377,10 +375,11 @@ namespace PowerAutomateFlowGenerator
             }
             catch (Exception ex)
             {
-                // Any exception, including parse failures on the time fields, ends the click here.
-                // It is logged and the splash screen is hidden, with no message to the user.
+                // Any exception, including parse failures on the time fields or a refresh history
+                // that could not be read, ends the click here. It is logged and shown to the user.
                 logger.LogError(ex, "RefreshButton_Click");
                 loadingscreen.IsSplashScreenShown = false;
+                MessageBox.Show("Error : " + ex.Message);
             }
         }
         /// <summary>

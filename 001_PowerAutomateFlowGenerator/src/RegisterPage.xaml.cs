@@ -153,6 +153,8 @@ namespace PowerAutomateFlowGenerator
                     txtLastName.Focus();
                     return;
                 }
+                // Validating first turns the border red for a malformed or restricted address.
+                txtEmail_TextChanged();
                 var emailBorderBrush = emailBorder.BorderBrush as SolidColorBrush;
 
                 if ((emailBorderBrush != null && emailBorderBrush.Color == Colors.Red) || txtEmail.Text.Trim().Length == 0)

@@ -38,7 +38,7 @@ namespace PowerAutomateFlowGenerator
                     if (resultset != null)
                     {
                         resultset.Password = BCrypt.Net.BCrypt.HashPassword(txtConfirmPassword.Password);
-                        collection.ReplaceOneAsync(b => b.EmailId == forgottenUserEmailId, resultset);
+                        collection.ReplaceOne(b => b.EmailId == forgottenUserEmailId, resultset);
                         MessageBoxHelper.ShowMessageInformation("Your password has been reset successfully.", "Information");
                         LoginMain ss = new LoginMain();
                         Close();

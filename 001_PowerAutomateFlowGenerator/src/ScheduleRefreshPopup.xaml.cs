@@ -83,10 +83,10 @@ namespace PowerAutomateFlowGenerator
             // this list, so the add-time logic counts extra rows only.
             stackPanels = new List<StackPanel> { stack_time1, stack_time2, stack_time3, stack_time4, stack_time5, stack_time6, stack_time7 };
             var ChkBoxes = new[] { chk_sunday, chk_monday, chk_tuesday, chk_wednesday, chk_thursday, chk_friday, chk_saturday };
-            // Lists the hour boxes for rows 0 to 6 only, so the restore loop below can fill at
-            // most seven times.
-            var time1stsList = new[] { cmb_firstTime, cmb_SecTime, cmb_ThirdTime, cmb_fourthTime, cmb_fifthTime, cmb_SixthTime, cmb_SeventhTime };
-            var minlist = new[] { cmb_firstMin,cmb_secMin,cmb_thirdMin,cmb_fourthMin, cmb_fifthMin, cmb_sixthMin,cmb_seventhMin};
+            // Lists the hour boxes for rows 0 to 7, so the restore loop below can fill all eight
+            // times.
+            var time1stsList = new[] { cmb_firstTime, cmb_SecTime, cmb_ThirdTime, cmb_fourthTime, cmb_fifthTime, cmb_SixthTime, cmb_SeventhTime, cmb_EighthTime };
+            var minlist = new[] { cmb_firstMin,cmb_secMin,cmb_thirdMin,cmb_fourthMin, cmb_fifthMin, cmb_sixthMin,cmb_seventhMin, cmb_eightMin};
             var times = new List<string>();
             var minutes = new List<string> { "00", "30" };
             var freqList = new List<string>() { "Weekly", "Daily" };
@@ -195,9 +195,8 @@ namespace PowerAutomateFlowGenerator
                     break;
 
             }
-            // Capped at seven, the length of the day checkbox array, so an eighth saved time is
-            // not restored. Entries not in "HH:mm" form are skipped.
-            for (int i = 0; i < Math.Min(SelTimes.Length, ChkBoxes.Length); i++)
+            // Capped at eight, the number of time rows. Entries not in "HH:mm" form are skipped.
+            for (int i = 0; i < Math.Min(SelTimes.Length, time1stsList.Length); i++)
             {
                 var timeComponents = SelTimes[i].Split(':');
                 // Values must match the list items exactly, for example "09" and "30". Minutes
@@ -481,9 +480,9 @@ namespace PowerAutomateFlowGenerator
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     var content = new StringContent(jsonPayload, Encoding.UTF8, "application/json");
                     var response = await client.PatchAsync(uri, content);
-                    // This branch updates the selected scheduled-list row with the schedule read
-                    // back from the service. It does not look at the PATCH status code.
-                    if (AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets" && chk_enableSchRefresh.IsChecked == true)
+                    // After a successful PATCH, this branch updates the selected scheduled-list row
+                    // with the schedule read back from the service.
+                    if (response.IsSuccessStatusCode && AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets" && chk_enableSchRefresh.IsChecked == true)
                     {
                         ScheduledDatasets sd = await GetScheduledataRow(DatasetID);
                         AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledDays = sd.ScheduledDays;
@@ -515,6 +514,10 @@ namespace PowerAutomateFlowGenerator
                         await AlertsNotifications.UI_Instance.GetDatasets(AccessToken);
                         await AlertsNotifications.UI_Instance.GetScheduleList(AccessToken);
 
+                    }
+                    else
+                    {
+                        MessageBox.Show("Failed to update the refresh schedule: " + response.ReasonPhrase);
                     }
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
                 }
@@ -552,105 +555,112 @@ namespace PowerAutomateFlowGenerator
             selectedDatas.DatasetName = AlertsNotifications.datasetName;
             var GetHeader = "Dataset TakeOver ";
             var apiUrl = "https://api.powerbi.com/v1.0/myorg/groups/" + AlertsNotifications.selectedWorkspaceID + "/datasets/" + AlertsNotifications.datasetID + "/Default.TakeOver";
-            using (HttpClient client = new HttpClient())
+            try
             {
-                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + AlertsNotifications.accessToken);
-                HttpResponseMessage response = await client.PostAsync(apiUrl, null);
-                if (response.IsSuccessStatusCode == true)
+                using (HttpClient client = new HttpClient())
                 {
-                    if (AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets")
+                    client.DefaultRequestHeaders.Add("Authorization", "Bearer " + AlertsNotifications.accessToken);
+                    HttpResponseMessage response = await client.PostAsync(apiUrl, null);
+                    if (response.IsSuccessStatusCode == true)
                     {
-                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].DatasetOwner = LoginMain.usersDetails.EmailId;
-                        CompleteDatasets datafetch = AlertsNotifications.ListofDatasets.FirstOrDefault(dataset => dataset.DatasetID == selectedDatas.DatasetId);
-                        if (datafetch != null)
+                        if (AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets")
                         {
-                            datafetch.DatasetOwner = LoginMain.usersDetails.EmailId;
-                        }
-                    }
-                    else
-                    {
-                        AlertsNotifications.datasethistories[AlertsNotifications.ScheduledSelectedIndex].DatasetOwner = LoginMain.usersDetails.EmailId;                        
-                        CompleteDatasets datafetch = AlertsNotifications.ListofDatasets.FirstOrDefault(dataset => dataset.DatasetID == selectedDatas.DatasetId);
-                        if (datafetch != null)
-                        {
-                            datafetch.DatasetOwner = LoginMain.usersDetails.EmailId;
-                        }
-                    }
-                    if (AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets")
-                    {
-                        chk_enableSchRefresh.IsEnabled = true;
-                        chk_enableSchRefresh.IsChecked = true;
-                        stack_Recurrence.IsEnabled = true;
-                    }
-                    else
-                    {
-                        chk_enableSchRefresh.IsEnabled = true;
-                        stack_Recurrence.IsEnabled = false;
-                    }
-                    
-                    
-                    AlertsNotifications.emailBodyContentBuilder.Clear();
-                    AlertsNotifications.emailBodyContentBuilder.AppendLine(" Now you are able to access the " + selectedDatas.DatasetName + " Schedule option.");
-                    AlertsNotifications.emailBody.Body = AlertsNotifications.emailBodyContentBuilder.ToString();
-                    AlertsNotifications.SendAlert(UserEmail, GetHeader);
-                    AlertsNotifications.emailBodyContentBuilder.Clear();
-                    AlertsNotifications.emailBodyContentBuilder.AppendLine(" " + selectedDatas.DatasetName + " Dataset access taken by " + LoginMain.usersDetails.EmailId + ".");
-                    // Overwrites the static UserEmail, so later takeover mails from this class go
-                    // to the previous owner. schedulemail is not affected because it uses
-                    // LoginMain.
-                    UserEmail = previousowner;
-                    AlertsNotifications.emailBody.Body = AlertsNotifications.emailBodyContentBuilder.ToString();
-                    AlertsNotifications.SendAlert(UserEmail, GetHeader);
-                    AlertsNotifications.emailBodyContentBuilder.Clear();
-                    buttonClicked = "btn_takeover_Click";
-                    // buttonClicked is set on the line above, so AlertType here is always
-                    // "AdocAlert".
-                    string AlertType = buttonClicked == "btn_takeover_Click" ? "AdocAlert" : "ScheduleAlert";          
-                    List<object> pairs = new List<object>() {
-                        new { datasetID = AlertsNotifications.datasetID, datasetName = AlertsNotifications.datasetName, workspaceID = AlertsNotifications.selectedWorkspaceID, workspaceName = AlertsNotifications.selectedWorkspaceName, Datasettakeover_Email = previousowner, AlertCategory = GetHeader + " alert", EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"), AlertType = AlertType }};
-                    string clientName = AlertsNotifications.GetClientName();
-                    string clientRootFolderPath = Path.Combine(AlertsNotifications.rootFolderPath, clientName);
-
-                    if (!Directory.Exists(clientRootFolderPath))
-                    {
-                        Directory.CreateDirectory(clientRootFolderPath);
-                    }
-                    string filePath = Path.Combine(clientRootFolderPath, "AlertDetails.json");
-                    // Appends to the DatasetTake_Over array if the file exists, adding the array
-                    // if needed. Otherwise it creates the file with clientname, MailId and a
-                    // one-item array. Malformed existing JSON throws, and this handler has no
-                    // catch.
-                    if (File.Exists(filePath))
-                    {
-                        JObject json = JObject.Parse(File.ReadAllText(filePath));
-                        if (json.ContainsKey("DatasetTake_Over"))
-                        {
-                            JArray datasetsToOwnerArray = (JArray)json["DatasetTake_Over"];
-                            datasetsToOwnerArray.Add(JObject.FromObject(pairs[0]));
+                            AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].DatasetOwner = LoginMain.usersDetails.EmailId;
+                            CompleteDatasets datafetch = AlertsNotifications.ListofDatasets.FirstOrDefault(dataset => dataset.DatasetID == selectedDatas.DatasetId);
+                            if (datafetch != null)
+                            {
+                                datafetch.DatasetOwner = LoginMain.usersDetails.EmailId;
+                            }
                         }
                         else
                         {
-                            JArray datasetsToOwnerArray = new JArray();
-                            datasetsToOwnerArray.Add(JObject.FromObject(pairs[0]));
-                            json["DatasetTake_Over"] = datasetsToOwnerArray;
+                            AlertsNotifications.datasethistories[AlertsNotifications.ScheduledSelectedIndex].DatasetOwner = LoginMain.usersDetails.EmailId;                        
+                            CompleteDatasets datafetch = AlertsNotifications.ListofDatasets.FirstOrDefault(dataset => dataset.DatasetID == selectedDatas.DatasetId);
+                            if (datafetch != null)
+                            {
+                                datafetch.DatasetOwner = LoginMain.usersDetails.EmailId;
+                            }
                         }
-                        string updatedJsonText = JsonConvert.SerializeObject(json, Formatting.Indented);
-                        File.WriteAllText(filePath, updatedJsonText);
-                    }
-                    else
-                    {
-                        var myObject = new
+                        if (AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets")
                         {
-                            clientname = AlertsNotifications.GetClientName(),
-                            MailId = LoginMain.usersDetails.EmailId,
-                            DatasetTake_Over = pairs
-                        };
-                        string jsonText = JsonConvert.SerializeObject(myObject, Formatting.Indented);
-                        File.WriteAllText(filePath, jsonText);
+                            chk_enableSchRefresh.IsEnabled = true;
+                            chk_enableSchRefresh.IsChecked = true;
+                            stack_Recurrence.IsEnabled = true;
+                        }
+                        else
+                        {
+                            chk_enableSchRefresh.IsEnabled = true;
+                            stack_Recurrence.IsEnabled = false;
+                        }
+                    
+                    
+                        AlertsNotifications.emailBodyContentBuilder.Clear();
+                        AlertsNotifications.emailBodyContentBuilder.AppendLine(" Now you are able to access the " + selectedDatas.DatasetName + " Schedule option.");
+                        AlertsNotifications.emailBody.Body = AlertsNotifications.emailBodyContentBuilder.ToString();
+                        AlertsNotifications.SendAlert(UserEmail, GetHeader);
+                        AlertsNotifications.emailBodyContentBuilder.Clear();
+                        AlertsNotifications.emailBodyContentBuilder.AppendLine(" " + selectedDatas.DatasetName + " Dataset access taken by " + LoginMain.usersDetails.EmailId + ".");
+                        // Overwrites the static UserEmail, so later takeover mails from this class go
+                        // to the previous owner. schedulemail is not affected because it uses
+                        // LoginMain.
+                        UserEmail = previousowner;
+                        AlertsNotifications.emailBody.Body = AlertsNotifications.emailBodyContentBuilder.ToString();
+                        AlertsNotifications.SendAlert(UserEmail, GetHeader);
+                        AlertsNotifications.emailBodyContentBuilder.Clear();
+                        buttonClicked = "btn_takeover_Click";
+                        // buttonClicked is set on the line above, so AlertType here is always
+                        // "AdocAlert".
+                        string AlertType = buttonClicked == "btn_takeover_Click" ? "AdocAlert" : "ScheduleAlert";          
+                        List<object> pairs = new List<object>() {
+                            new { datasetID = AlertsNotifications.datasetID, datasetName = AlertsNotifications.datasetName, workspaceID = AlertsNotifications.selectedWorkspaceID, workspaceName = AlertsNotifications.selectedWorkspaceName, Datasettakeover_Email = previousowner, AlertCategory = GetHeader + " alert", EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"), AlertType = AlertType }};
+                        string clientName = AlertsNotifications.GetClientName();
+                        string clientRootFolderPath = Path.Combine(AlertsNotifications.rootFolderPath, clientName);
+
+                        if (!Directory.Exists(clientRootFolderPath))
+                        {
+                            Directory.CreateDirectory(clientRootFolderPath);
+                        }
+                        string filePath = Path.Combine(clientRootFolderPath, "AlertDetails.json");
+                        // Appends to the DatasetTake_Over array if the file exists, adding the array
+                        // if needed. Otherwise it creates the file with clientname, MailId and a
+                        // one-item array. Malformed existing JSON throws into the catch below.
+                        if (File.Exists(filePath))
+                        {
+                            JObject json = JObject.Parse(File.ReadAllText(filePath));
+                            if (json.ContainsKey("DatasetTake_Over"))
+                            {
+                                JArray datasetsToOwnerArray = (JArray)json["DatasetTake_Over"];
+                                datasetsToOwnerArray.Add(JObject.FromObject(pairs[0]));
+                            }
+                            else
+                            {
+                                JArray datasetsToOwnerArray = new JArray();
+                                datasetsToOwnerArray.Add(JObject.FromObject(pairs[0]));
+                                json["DatasetTake_Over"] = datasetsToOwnerArray;
+                            }
+                            string updatedJsonText = JsonConvert.SerializeObject(json, Formatting.Indented);
+                            File.WriteAllText(filePath, updatedJsonText);
+                        }
+                        else
+                        {
+                            var myObject = new
+                            {
+                                clientname = AlertsNotifications.GetClientName(),
+                                MailId = LoginMain.usersDetails.EmailId,
+                                DatasetTake_Over = pairs
+                            };
+                            string jsonText = JsonConvert.SerializeObject(myObject, Formatting.Indented);
+                            File.WriteAllText(filePath, jsonText);
+                        }
+                        Takeoverpanel.Visibility = Visibility.Collapsed;
+                        sched_Window.Height = 400;
                     }
-                    Takeoverpanel.Visibility = Visibility.Collapsed;
-                    sched_Window.Height = 400;
                 }
+            }
+            catch (Exception ex)
+            {
+                AlertsNotifications.logger.LogError(ex, "btn_takeover_Click");
+                MessageBox.Show("Error : " + ex.ToString());
             }
         }
         #endregion Events

@@ -415,11 +415,9 @@ namespace PowerAutomateFlowGenerator
             }
         }
 
-        private void SubmitButton_Click(object sender, RoutedEventArgs e)
+        private async void SubmitButton_Click(object sender, RoutedEventArgs e)
         {
-            // The start date is not checked here because the window sets it on load. A user who
-            // clears it will fail at .Value below.
-            if (cmbAlerttype.SelectedIndex == -1 || cmb_Alerton.SelectedIndex == -1 || ReccurenceTime.SelectedIndex == -1 || startTimecmb.SelectedIndex == -1 || endTimecmb.SelectedIndex == -1 || dpEndDate.SelectedDate == null)
+            if (cmbAlerttype.SelectedIndex == -1 || cmb_Alerton.SelectedIndex == -1 || ReccurenceTime.SelectedIndex == -1 || startTimecmb.SelectedIndex == -1 || endTimecmb.SelectedIndex == -1 || dpStartDate.SelectedDate == null || dpEndDate.SelectedDate == null)
             {
                 System.Windows.MessageBox.Show("All fields are required");
                 return;
@@ -478,6 +476,9 @@ namespace PowerAutomateFlowGenerator
                 {
                     triggerAlert.AlertEmail.Add(item.ToString());
                 }
+                // The name also names the alert's .json and .txt files, so characters that are
+                // invalid in file names are replaced.
+                triggerAlert.Alerton = string.Join("_", triggerAlert.Alerton.Split(Path.GetInvalidFileNameChars()));
                
             }
 
@@ -491,17 +492,13 @@ namespace PowerAutomateFlowGenerator
                     Directory.CreateDirectory(filePath);
                 }
 
-                // The display name goes straight into the file name, so characters that are
-                // invalid in paths make WriteAllText throw.
                 string jsonfileName = triggerAlert.Alerton + ".json";
                 string jsonfilePath = Path.Combine(filePath, jsonfileName);
 
                 var json = JsonConvert.SerializeObject(triggerAlert, Formatting.Indented);
                 File.WriteAllText(jsonfilePath, json);
                 loadingscreen1.IsSplashScreenShown = true;
-                // The Task.Delay result is not awaited, so the splash is shown and hidden at once
-                // with no pause.
-                Task.Delay(10000);
+                await Task.Delay(10000);
                 loadingscreen1.IsSplashScreenShown = false;
                 System.Windows.MessageBox.Show("Alert Set successfully");
                 Close();

@@ -90,8 +90,7 @@ namespace PowerAutomateFlowGenerator
                     if (res == MessageBoxResult.Yes)
                     {
                         // The admin list is fetched live from the service instead of read from the
-                        // grid. If that request fails, the list comes back empty, CanDeleteUser
-                        // returns false, and the user sees the last-admin message.
+                        // grid. If that request fails, the error is shown and nothing is deleted.
                         List<PowerAutomateFlowGenerator.Models.Workspaceusers> adminUsers = await GetAdminUsersAsync();
 
                         if (CanDeleteUser(adminUsers, SelectedEmail))
@@ -109,10 +108,9 @@ namespace PowerAutomateFlowGenerator
 
                                 if (response.IsSuccessStatusCode)
                                 {
-                                    // Not awaited. The email sending and grid refresh run after
-                                    // this handler returns, and any exception they throw is not
-                                    // caught by the try block here.
-                                    HandleSuccessDeleteAsync(SelectedEmail);
+                                    // Awaited, so an exception from the email sending or the grid
+                                    // refresh is caught by the try block here.
+                                    await HandleSuccessDeleteAsync(SelectedEmail);
                                 }
                                 else
                                 {
@@ -194,6 +192,7 @@ namespace PowerAutomateFlowGenerator
                     else
                     {
                         Console.WriteLine($"Error: {response.StatusCode} - {response.ReasonPhrase}");
+                        throw new HttpRequestException($"Failed to read the workspace users: {response.StatusCode} - {response.ReasonPhrase}");
                     }
                 }
             }
@@ -201,6 +200,7 @@ namespace PowerAutomateFlowGenerator
             {
                 logger.LogError(Ex, "GetAdminUsersAsync");
                 Console.WriteLine("Exception: " + Ex.Message);
+                throw;
             }
 
             return adminUsers;

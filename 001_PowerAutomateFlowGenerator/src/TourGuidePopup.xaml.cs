@@ -13,7 +13,6 @@ namespace PowerAutomateFlowGenerator
 {
     public partial class TourGuidePopup : Window
     {
-        public TextBox txtContent;
         public TourGuidePopup(List<string> tourSteps,Point buttonPosition)
         {
             InitializeComponent();
@@ -44,6 +43,7 @@ namespace PowerAutomateFlowGenerator
         public void SetContent(string content)
         {
             this.txtContent.Text = content;
+            this.txtContent.Visibility = Visibility.Visible;
         }
     }
 }

@@ -28,7 +28,11 @@ namespace PowerAutomateFlowGenerator
             try
             {
                 Loader.Visibility = System.Windows.Visibility.Visible;
-                ValidateUser();
+                if (!ValidateUser())
+                {
+                    Loader.Visibility = System.Windows.Visibility.Collapsed;
+                    return;
+                }
                 var collection = _dbContext.GetCollection<PowerAutomateFlowGenerator.Models.Users>("Users");
                 var resultset = collection.Find(u => u.EmailId == forgottenUserEmailId).FirstOrDefault();
                 if (resultset != null)
@@ -52,7 +56,7 @@ namespace PowerAutomateFlowGenerator
                 MessageBox.Show(ex.Message);
             }
         }
-        private void ValidateUser()
+        private bool ValidateUser()
         {
             try
             {
@@ -60,7 +64,9 @@ namespace PowerAutomateFlowGenerator
                 {
                     MessageBoxHelper.ShowMessageWarning("Verification Code cannot be empty", "Warning");
                     txtCode.Focus();
+                    return false;
                 }
+                return true;
             }
             catch (Exception ex)
             {
@@ -73,6 +79,7 @@ namespace PowerAutomateFlowGenerator
                     MessageBox.Show("Invalid Details");
                 }
                 this.Cursor = Cursors.Arrow;
+                return false;
             }
         }
         private void btnClose_Click(object sender, RoutedEventArgs e)

@@ -519,7 +519,8 @@ namespace DevExpress.XtraReports.Design.VSCore {
                     Exceptions.Add(ex);
                 }
                 // Clearing the reference makes ExternalProcessReady false and stops the
-                // synchronous connect until Run starts a new process.
+                // synchronous connect until Run starts a new process. The handle is released now.
+                Process.Dispose();
                 Process = null;
             }
         }

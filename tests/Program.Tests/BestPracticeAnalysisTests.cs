@@ -74,6 +74,11 @@ namespace Program.Tests
                 helper.GetLinqPath(new FailedModelDetail { TabularObject = table.Columns["Amount"] }));
             Assert.Equal(@"Model.Tables[""Sa\""les""].Measures[""Total""]",
                 helper.GetLinqPath(new FailedModelDetail { TabularObject = table.Measures["Total"] }));
+
+            Model calculationGroupModel = LoadModel(@"{ ""model"": { ""tables"": [ { ""name"": ""Time"",
+                ""calculationGroup"": { ""calculationItems"": [ { ""name"": ""YTD"", ""expression"": ""SELECTEDMEASURE()"" } ] } } ] } }");
+            Assert.Equal(@"(Model.Tables[""Time""].CalculationItems[""YTD""] as CalculationItem)",
+                helper.GetLinqPath(new FailedModelDetail { TabularObject = calculationGroupModel.Tables[0].CalculationItems["YTD"] }));
         }
     }
 }

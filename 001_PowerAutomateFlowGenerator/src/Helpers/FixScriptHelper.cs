@@ -52,7 +52,7 @@ namespace PowerAutomateFlowGenerator.Helpers
                 // example, table Sales with DataColumn Amount gives
                 // (Model.Tables["Sales"].Columns["Amount"] as DataColumn).
                 case TabularEditor.TOMWrapper.Column x: return $@"(Model.Tables[""{Escape(x.Table.Name)}""].Columns[""{Escape(x.Name)}""] as {model.TabularObject.GetType().Name})";
-                case TabularEditor.TOMWrapper.CalculationItem x: return $@"(Model.Tables[""{Escape(x.CalculationGroupTable.Name)}""].Columns[""{Escape(x.Name)}""] as {model.TabularObject.GetType().Name})";
+                case TabularEditor.TOMWrapper.CalculationItem x: return $@"(Model.Tables[""{Escape(x.CalculationGroupTable.Name)}""].CalculationItems[""{Escape(x.Name)}""] as {model.TabularObject.GetType().Name})";
                 case TabularEditor.TOMWrapper.Measure x: return $@"Model.Tables[""{Escape(x.Table.Name)}""].Measures[""{Escape(x.Name)}""]";
                 case TabularEditor.TOMWrapper.Hierarchy x: return $@"(Model.Tables[""{Escape(x.Table.Name)}""].Hierarchies[""{Escape(x.Name)}""] as {model.TabularObject.GetType().Name})";
                 case TabularEditor.TOMWrapper.Partition x: return $@"(Model.Tables[""{Escape(x.Table.Name)}""].Partitions[""{Escape(x.Name)}""] as {model.TabularObject.GetType().Name})";

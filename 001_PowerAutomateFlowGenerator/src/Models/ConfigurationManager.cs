@@ -51,11 +51,10 @@ namespace PowerAutomateFlowGenerator.Models
         public static Logs logger = new Logs();
 
         /// <summary>
-        /// Field initialisers run before the constructor body, so LoginMain.usersDetails must
-        /// already be set when Instance is first read, or this throws. The name is fixed at that
-        /// point, so a later login under another name still uses the first user's file.
+        /// The signed-in user's name, read on every load, so a later login under another name uses
+        /// that user's file. LoginMain.usersDetails must be set when it is read, or this throws.
         /// </summary>
-        private string strClientName = LoginMain.usersDetails.FirstName + " " + LoginMain.usersDetails.LastName;
+        private string strClientName => LoginMain.usersDetails.FirstName + " " + LoginMain.usersDetails.LastName;
 
         // Private constructor to enforce singleton
         private ConfigurationManager()
@@ -158,8 +157,8 @@ namespace PowerAutomateFlowGenerator.Models
 
         /// <summary>
         /// Returns true only when the file exists and all eight decrypted values are non-empty. A
-        /// missing file returns false without any message, and any exception also returns false
-        /// without being logged.
+        /// missing file returns false without any message, and any exception is logged and also
+        /// returns false.
         /// </summary>
         public bool LoadConfiguration()
         {
@@ -215,8 +214,7 @@ namespace PowerAutomateFlowGenerator.Models
                     }
                     else
                     {
-                        // Shown only when the file exists but a value is missing, which can happen
-                        // because SaveCredentials does not require smtpUsername.
+                        // Shown only when the file exists but a value is missing.
                         MessageBoxHelper.ShowMessageWarning("Make sure all configuration details are filled","Warning");
 
                     }
@@ -227,6 +225,7 @@ namespace PowerAutomateFlowGenerator.Models
             }
             catch (Exception ex)
             {
+                logger.LogError(ex, "Load Credentials json Method");
                 return isSaved;
             }
 
@@ -270,7 +269,7 @@ namespace PowerAutomateFlowGenerator.Models
 
                     if (!string.IsNullOrEmpty(clientID) && !string.IsNullOrEmpty(tenantID) &&
                         !string.IsNullOrEmpty(clientSecret) && !string.IsNullOrEmpty(smtpHost) && !string.IsNullOrEmpty(smtpPassword)
-                        && !string.IsNullOrEmpty(smtpPort) && !string.IsNullOrEmpty(gatewayThreshold))
+                        && !string.IsNullOrEmpty(smtpUsername) && !string.IsNullOrEmpty(smtpPort) && !string.IsNullOrEmpty(gatewayThreshold))
                     {
                         // Create the JSON object
 
@@ -332,7 +331,7 @@ namespace PowerAutomateFlowGenerator.Models
             }
             catch (Exception ex)
             {
-                // Errors on save are logged and reported as false; a failed load is not logged.
+                // Errors on save are logged and reported as false, as on load.
                 logger.LogError(ex, "Save Credentials json Method");
                 return false;
             }

@@ -36,8 +36,9 @@ namespace PowerAutomateFlowGenerator.Models
             if (string.IsNullOrWhiteSpace(Description))
                 return;
 
-            // Split the description by "Reference:"
-            string[] splitParts = Description.Trim().Split(new[] { "Reference:" }, StringSplitOptions.RemoveEmptyEntries);
+            // Split the description by "Reference:", keeping an empty first part when the
+            // description begins with the marker
+            string[] splitParts = Description.Trim().Split(new[] { "Reference:" }, StringSplitOptions.None);
 
             // The first part is always the main description
             ParsedDescription = splitParts[0].Trim();

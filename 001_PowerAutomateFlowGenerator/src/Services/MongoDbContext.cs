@@ -24,7 +24,7 @@ namespace PowerAutomateFlowGenerator.Services
 
         /// <summary>
         /// Throws on a null or empty connection string. Any other failure is shown in a message box
-        /// and swallowed, so _database may stay null after this returns.
+        /// and thrown on, so the caller knows _database was not set.
         /// </summary>
         public async Task InitializeAsync(string connectionString)
         {
@@ -50,7 +50,7 @@ namespace PowerAutomateFlowGenerator.Services
                 // The second argument of MessageBox.Show is the caption, so the exception text
                 // appears in the title bar.
                 MessageBox.Show("Failed to connect to the database", ex.Message);
-
+                throw;
             }
 
         }
@@ -63,10 +63,13 @@ namespace PowerAutomateFlowGenerator.Services
 
 
         /// <summary>
-        /// Writes one error record synchronously to the Errorlogs collection.
+        /// Writes one error record synchronously to the Errorlogs collection. Before a database
+        /// is set there is nowhere to write, and the record is dropped.
         /// </summary>
         public void logs(ErrorLogs errorLog)
         {
+            if (_database == null)
+                return;
             var collection = GetCollection<ErrorLogs>("Errorlogs");
 
             collection.InsertOne(errorLog);
