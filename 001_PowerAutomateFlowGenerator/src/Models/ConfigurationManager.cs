@@ -171,6 +171,8 @@ namespace PowerAutomateFlowGenerator.Models
                 string folderpath = Path.Combine(AlertsNotifications.rootFolderPath, "Credentials", strClientName);
                 string filePath = Path.Combine(folderpath, strClientName + ".json");
 
+                // An earlier user's values are not kept for a user who has no file yet.
+                _tenantID = _clientID = _clientSecret = _smtpHost = _smtpUsername = _smtpPassword = _smtpPort = _gatewayThreshold = null;
                 if (File.Exists(filePath))
                 {
                     // A file holding only "null" gives a null credential; the ?. and ?? then turn
