@@ -99,7 +99,7 @@ namespace DevExpress.XtraReports.Design.VSCore {
         }
         public PlatformTarget Platform => context.GetPlatform();
         public string CopyProjectOutput => GetExternalToolTempFolder();
-        private string ProjectAdditionaDepsJsonPath => shadowCopyingAssembliesService.GetDepsJsonFilePath();
+        private string ProjectAdditionalDepsJsonPath => shadowCopyingAssembliesService.GetDepsJsonFilePath();
 
         public bool ExternalProcessReady
         {
@@ -303,10 +303,10 @@ namespace DevExpress.XtraReports.Design.VSCore {
 
             // Points the .NET host at the extra deps.json produced by the copy service. It is set
             // only when that file really exists, because the host would fail on a missing path.
-            if (!string.IsNullOrWhiteSpace(ProjectAdditionaDepsJsonPath) && File.Exists(ProjectAdditionaDepsJsonPath))
+            if (!string.IsNullOrWhiteSpace(ProjectAdditionalDepsJsonPath) && File.Exists(ProjectAdditionalDepsJsonPath))
             {
-                Process.StartInfo.EnvironmentVariables["DOTNET_ADDITIONAL_DEPS"] = ProjectAdditionaDepsJsonPath;
-                LogMessage(LogMessageType.Standart, $"DOTNET_ADDITIONAL_DEPS={ProjectAdditionaDepsJsonPath}");
+                Process.StartInfo.EnvironmentVariables["DOTNET_ADDITIONAL_DEPS"] = ProjectAdditionalDepsJsonPath;
+                LogMessage(LogMessageType.Standart, $"DOTNET_ADDITIONAL_DEPS={ProjectAdditionalDepsJsonPath}");
             }
 
             Process.Start();
@@ -371,7 +371,7 @@ namespace DevExpress.XtraReports.Design.VSCore {
         {
             // Reading the Windows event log can be slow, so the time taken is always logged in the
             // finally block.
-            var timeout = Stopwatch.StartNew();
+            var sw = Stopwatch.StartNew();
             try
             {
                 if (shadowCopyingAssembliesService == null)
@@ -411,23 +411,23 @@ namespace DevExpress.XtraReports.Design.VSCore {
             }
             finally
             {
-                LogMessage(LogMessageType.Standart, $"GetLastErrorEventRecord: Elapsed={timeout.Elapsed}");
+                LogMessage(LogMessageType.Standart, $"GetLastErrorEventRecord: Elapsed={sw.Elapsed}");
             }
             return string.Empty;
         }
 
         public string GetOriginalToolPath()
         {
-            string log_tools_path = OriginalToolFolder;
-            if (!Directory.Exists(log_tools_path))
+            string toolFolder = OriginalToolFolder;
+            if (!Directory.Exists(toolFolder))
                 throw new Exception(
-                    $"Couldn't find {ComponentDesignerName} external tool folder by path: '{log_tools_path}'. Try to re-install Fabrikam components.");
+                    $"Couldn't find {ComponentDesignerName} external tool folder by path: '{toolFolder}'. Try to re-install Fabrikam components.");
 
             // The executable name carries the platform suffix, for example ToolFileName followed
             // by the platform value and ".exe".
             string toolName = $"{ToolFileName}{Platform}.exe";
 
-            string path = Path.Combine(log_tools_path, toolName);
+            string path = Path.Combine(toolFolder, toolName);
 
             if (!File.Exists(path))
                 throw new Exception($"Couldn't find {ComponentDesignerName} external tool by path: '{path}'. Try to re-install Fabrikam components.");

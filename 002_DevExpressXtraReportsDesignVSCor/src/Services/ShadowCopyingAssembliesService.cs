@@ -65,7 +65,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
         /// Held only while the copy runs. Waiting instances poll it and go ahead once the copying
         /// instance releases it.
         /// </summary>
-        private string LockTargetDirectoryCopingStageFileName => Path.Combine(TargetDirectory, "_lockFolderFile.dx.copyLocalInProgress");
+        private string LockTargetDirectoryCopyingStageFileName => Path.Combine(TargetDirectory, "_lockFolderFile.dx.copyLocalInProgress");
         /// <summary>
         /// Maps each lock file path to the open stream that holds it. Closing the stream releases
         /// the lock.
@@ -229,10 +229,9 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
                     LogWarn($"*.deps.json files not found in '{TargetDirectory}'");
                     return null;
                 }
-                string d = ".deps.json";
                 // Strips ".deps.json" from the file name, for example "App.deps.json" gives "App".
                 // That base name is then used to find the matching runtimeconfig.
-                return depsJsonFile.Substring(0, depsJsonFile.Length - d.Length);
+                return depsJsonFile.Substring(0, depsJsonFile.Length - ".deps.json".Length);
             }
             catch(Exception ex) {
                 LogError("ERROR: " + ex);
@@ -256,13 +255,13 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
                         // Waits at most 7.5 seconds, polling every 20 ms. After the timeout it
                         // goes on anyway and may reuse a folder that is only half copied.
                         while(swWaiting.ElapsedMilliseconds < 7500
-                            && !TryLockFile(LockTargetDirectoryCopingStageFileName)) {
+                            && !TryLockFile(LockTargetDirectoryCopyingStageFileName)) {
                             await System.Threading.Tasks.Task.Delay(20);
                         }
                         TargetExternalDesignToolPath = GetTargetDesignTool(TargetDirectory, SourceExternalDesignToolPath);
                     }
                     finally {
-                        UnlockFile(LockTargetDirectoryCopingStageFileName);
+                        UnlockFile(LockTargetDirectoryCopyingStageFileName);
                     }
                     // This instance does not own the folder yet. It keeps retrying in the
                     // background so that it takes over the lock when the other instance lets go.
@@ -271,7 +270,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
                 }
                 // Marks the folder as being copied so that waiting instances hold off until the
                 // finally block releases it.
-                TryLockFile(LockTargetDirectoryCopingStageFileName);
+                TryLockFile(LockTargetDirectoryCopyingStageFileName);
 
                 LogInfoShort("Copying project's output files (*.dll)");
                 // JSON files are copied first because the deps.json and runtimeconfig lookups
@@ -342,7 +341,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
                 throw;
             }
             finally {
-                UnlockFile(LockTargetDirectoryCopingStageFileName);
+                UnlockFile(LockTargetDirectoryCopyingStageFileName);
                 LogInfo($"Elapsed: {sw.Elapsed}");
             }
         }
@@ -435,8 +434,8 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
                     return;
                 // Libraries that ship files but have no runtime entry get entries built from the
                 // probing paths, so the host loads them.
-                List<Target> tagetsWithFiles = pr.GetTargetsWithMissedRuntimes();
-                foreach(Target libWithoutTarget in tagetsWithFiles) {
+                List<Target> targetsWithFiles = pr.GetTargetsWithMissedRuntimes();
+                foreach(Target libWithoutTarget in targetsWithFiles) {
                     List<TargetRuntime> runtimeTargets = pr.CreateRuntimeTargets(libWithoutTarget, userAdditionalProbingPaths);
                     libWithoutTarget.AddTargetRuntimes(runtimeTargets);
                 }
@@ -501,9 +500,9 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
         /// </summary>
         private void PatchToolRuntimeconfig(string targetExternalDesignToolPath,
             Runtimeconfig projectRuntimeConfig, List<string> userAdditionalProbingPaths, string runtimeTargetName) {
-            string debRuntimeconfigJsonFilePath = Path.Combine(Path.GetDirectoryName(targetExternalDesignToolPath),
+            string toolRuntimeconfigJsonFilePath = Path.Combine(Path.GetDirectoryName(targetExternalDesignToolPath),
                 $"{Path.GetFileNameWithoutExtension(targetExternalDesignToolPath)}.runtimeconfig.json");
-            RuntimeconfigJsonProviderBase<Runtimeconfig> pr = RuntimeconfigJsonHelper.GetProvider(debRuntimeconfigJsonFilePath);
+            RuntimeconfigJsonProviderBase<Runtimeconfig> pr = RuntimeconfigJsonHelper.GetProvider(toolRuntimeconfigJsonFilePath);
             foreach(string userProbingPath in userAdditionalProbingPaths)
                 LogInfo($"userAdditionalProbingPath: '{userProbingPath}'");
             if(userAdditionalProbingPaths.Count == 0)
@@ -664,8 +663,8 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
         }
 
         static bool IsRuntimeConfigPatchNeeded(Runtimeconfig projectRuntimeConfig) {
-            string pt = projectRuntimeConfig?.runtimeOptions?.tfm;
-            return !string.IsNullOrWhiteSpace(pt) && RegexTargetFrameworkMoniker.IsMatch(pt);
+            string tfm = projectRuntimeConfig?.runtimeOptions?.tfm;
+            return !string.IsNullOrWhiteSpace(tfm) && RegexTargetFrameworkMoniker.IsMatch(tfm);
         }
 
         private void PatchRuntimeConfig(Runtimeconfig toolRuntimeconfig, string runtimeTargetName) {
@@ -707,8 +706,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
 
         /// <summary>
         /// Returns the lowest major.minor, from major 4 up, for which both the Windows Desktop and
-        /// the ASP.NET Core shared runtimes are installed. Despite its name, latestVersion picks
-        /// the lowest version, because of OrderBy.
+        /// the ASP.NET Core shared runtimes are installed.
         /// </summary>
         private string GetInstalledRuntimeVersion() {
             var versions = GetDotnetVersions(windowsDesktopTarget).Select(x => x.Item2).ToList();
@@ -718,14 +716,14 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
             // WindowsDsktop = 5.0.0 AspNetCore = 5.0.3 - Ok
             // WindowsDsktop = 5.0.0 AspNetCore = 3.1 - Not valid, no 3.1 version for .NET WindowsDesktop
             // WindowsDesktop = 5.0.3 AspNetCore = 5.0.99 - Ok, report will be run for .NET 5.0
-            Version latestVersion = versions.Where(x => x.Major > 3 && 
+            Version lowestVersion = versions.Where(x => x.Major > 3 && 
                 aspNetCoreVersions.Any(y => y.Major == x.Major && y.Minor == x.Minor))
                 .OrderBy(x => x.Major).FirstOrDefault();
-            if(latestVersion == null) {
+            if(lowestVersion == null) {
                 LogWarn("No Required framework has been installed. Required \"Microsoft.WindowsDesktop.App\" and \"Microsoft.AspNetCore.App\" version 3.1 or higher.");
                 return null;
             }
-            return $"{latestVersion.Major}.{latestVersion.Minor}";
+            return $"{lowestVersion.Major}.{lowestVersion.Minor}";
         }
 
         List<Tuple<string,Version>> GetDotnetVersions(string target, string version = "") {
@@ -854,7 +852,7 @@ namespace DevExpress.XtraReports.Design.VSCore.Services {
             }
             lockFileContinuouslyTimer = null;
             this.UnlockFile(this.LockTargetDirectoryFileName);
-            this.UnlockFile(this.LockTargetDirectoryCopingStageFileName);
+            this.UnlockFile(this.LockTargetDirectoryCopyingStageFileName);
             this.LogInfoShort("Terminated");
         }
 
