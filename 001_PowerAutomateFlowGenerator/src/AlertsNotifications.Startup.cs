@@ -16,7 +16,7 @@ using TabularEditor.BestPracticeAnalyzer;
 namespace PowerAutomateFlowGenerator
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for AlertsNotifications.xaml
     /// </summary>
     public partial class AlertsNotifications : Window
     {
