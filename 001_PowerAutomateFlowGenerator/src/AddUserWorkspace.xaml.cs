@@ -19,9 +19,9 @@ using Newtonsoft.Json;
 namespace PowerAutomateFlowGenerator
 {
     /// <summary>
-    /// Interaction logic for Adduserwrkspc.xaml
+    /// Interaction logic for AddUserWorkspace.xaml
     /// </summary>
-    public partial class Adduserwrkspc : Window
+    public partial class AddUserWorkspace : Window
     {
         /// <summary>
         /// Set to "btn_share_Click" just before use in the submit handler, so the alert written to
@@ -37,7 +37,7 @@ namespace PowerAutomateFlowGenerator
         /// </summary>
         public static EmailBody emailBody = new EmailBody();
 
-        public Adduserwrkspc()
+        public AddUserWorkspace()
         {
             InitializeComponent();
             // Reloading the workspace's user list on close lets the main page, and the duplicate
@@ -98,8 +98,8 @@ namespace PowerAutomateFlowGenerator
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         var AddToPowerBIServer = new StringContent(AccessObj, Encoding.UTF8, "application/json");
-                        HttpResponseMessage getAccessObjRespose = await client.PostAsync(addusers, AddToPowerBIServer);
-                        if (getAccessObjRespose.IsSuccessStatusCode)
+                        HttpResponseMessage getAccessObjResponse = await client.PostAsync(addusers, AddToPowerBIServer);
+                        if (getAccessObjResponse.IsSuccessStatusCode)
                         {
                             // The shared builder is appended to, not replaced, so any text already
                             // in it goes out in this first mail too.
@@ -187,7 +187,7 @@ namespace PowerAutomateFlowGenerator
                         {
                             // On failure the body is expected to be JSON with an "error" object; a
                             // non-JSON body throws and the catch shows the parse message.
-                            var response = JObject.Parse(await getAccessObjRespose.Content.ReadAsStringAsync());
+                            var response = JObject.Parse(await getAccessObjResponse.Content.ReadAsStringAsync());
                             if (response["error"] != null)
                             {
                                 MessageBox.Show((string)response["error"]["message"] ?? "");

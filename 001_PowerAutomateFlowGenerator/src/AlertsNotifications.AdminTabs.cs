@@ -403,7 +403,7 @@ namespace PowerAutomateFlowGenerator
                         {
                             if (dashboardResponse.Headers.TryGetValues("Retry-After", out IEnumerable<string> values))
                             {
-                                List<DashboardSubscription_Admin> dashSub = LoadDashboarsSubscriptionFromJson();
+                                List<DashboardSubscription_Admin> dashSub = LoadDashboardsSubscriptionFromJson();
                                 dxg_SubscriptionDetails.ItemsSource = dashSub;
                                 Cursor = System.Windows.Input.Cursors.Arrow;
                                 loadingscreen.IsSplashScreenShown = false;
@@ -546,7 +546,7 @@ namespace PowerAutomateFlowGenerator
 
                 AllReportsList_Admin.Clear();
 
-                dxg_RepportSubscriptionDetails.ItemsSource = null;
+                dxg_ReportSubscriptionDetails.ItemsSource = null;
                 ReportSubscriptionList.Clear();
                
                 string reportSubscriptionApiUrl = null;
@@ -569,7 +569,7 @@ namespace PowerAutomateFlowGenerator
                     if (reports_Response.Headers.TryGetValues("Retry-After", out IEnumerable<string> values))
                     {
                         List<ReportSubscription> repSub = LoadReportsSubscriptionFromJson();
-                        dxg_RepportSubscriptionDetails.ItemsSource = repSub;
+                        dxg_ReportSubscriptionDetails.ItemsSource = repSub;
 
                         return;
                     }
@@ -652,7 +652,7 @@ namespace PowerAutomateFlowGenerator
                                 }
                             }
                         }
-                        dxg_RepportSubscriptionDetails.ItemsSource = ReportSubscriptionList;
+                        dxg_ReportSubscriptionDetails.ItemsSource = ReportSubscriptionList;
                         // Saved only on success, so the cache always reflects the last complete
                         // fetch.
                         SaveReportSubscriptionDetailsToJson(ReportSubscriptionList);
@@ -679,7 +679,7 @@ namespace PowerAutomateFlowGenerator
         }
 
         /// <summary>
-        /// Writes the dashboard subscription cache that LoadDashboarsSubscriptionFromJson reads
+        /// Writes the dashboard subscription cache that LoadDashboardsSubscriptionFromJson reads
         /// back when requests are throttled.
         /// </summary>
         public static void SaveDashboardSubscriptionDetailsToJson(List<DashboardSubscription_Admin> DashboardSubscriptionList)
@@ -770,7 +770,7 @@ namespace PowerAutomateFlowGenerator
         /// Returns an empty list when the cache file is missing or unreadable, so callers can bind
         /// the result directly.
         /// </summary>
-        public static List<DashboardSubscription_Admin> LoadDashboarsSubscriptionFromJson()
+        public static List<DashboardSubscription_Admin> LoadDashboardsSubscriptionFromJson()
         {
             try
             {
@@ -794,7 +794,7 @@ namespace PowerAutomateFlowGenerator
             }
             catch (Exception ex)
             {
-                logger.LogError(ex, "LoadDashboarsSubscriptionFromJson");
+                logger.LogError(ex, "LoadDashboardsSubscriptionFromJson");
                 return new List<DashboardSubscription_Admin>();
             }
         }

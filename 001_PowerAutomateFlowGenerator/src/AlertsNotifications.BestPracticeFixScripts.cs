@@ -518,7 +518,7 @@ namespace PowerAutomateFlowGenerator
                         Content = emailContent,
                         Subject = "Best Practice Analyzer Results"
                     };
-                    await App.CommonService.CommonSendEmailWithAttachement(emailData);
+                    await App.CommonService.CommonSendEmailWithAttachment(emailData);
                     MessageBoxHelper.ShowMessageInformation("Email sent to logged in user, Please check your inbox/junk", "Information");
                 }
             }

@@ -216,7 +216,7 @@ namespace PowerAutomateFlowGenerator
             return script;
         }
 
-        private void Hyperlink_RequestNavigate1(object sender, RequestNavigateEventArgs e)
+        private void RuleReference_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // UseShellExecute is needed on .NET Framework for a URL to open in the default browser
             // instead of being treated as an executable path.

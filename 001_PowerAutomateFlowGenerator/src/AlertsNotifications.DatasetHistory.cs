@@ -79,18 +79,18 @@ namespace PowerAutomateFlowGenerator
                                     // timestamp shape throws, which sends control to the outer
                                     // catch and makes the method return null.
                                     TimeSpan previousRefreshTime = DateTime.ParseExact(previousFlow.Value<string>("endTime"), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(previousStartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                                    RHistroyAttempt2 attempt = new RHistroyAttempt2
+                                    RefreshHistoryAttempt attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetname,
                                         RefreshID = firstRequestId,
                                         PreviousRefreshTime = previousRefreshTime
                                     };
-                                    // Adds one entry to RHisAttempt2 per in-progress result.
+                                    // Adds one entry to RefreshHistoryAttempts per in-progress result.
                                     // Nothing in this method checks for a duplicate RefreshID, so
                                     // repeated polls of the same running refresh add repeated
                                     // entries.
-                                    RHisAttempt2.Add(attempt);
+                                    RefreshHistoryAttempts.Add(attempt);
                                     emailBody.RefreshDetails.Clear();
                                     emailBody.RefreshDetails.Add(datasetname);
                                     emailBody.RefreshDetails.Add(datasetId);
@@ -122,14 +122,14 @@ namespace PowerAutomateFlowGenerator
                                 // seconds is recorded as the expected refresh time.
                                 if (firstEndTime == null && firstRequestId != null)
                                 {
-                                    RHistroyAttempt2 attempt = new RHistroyAttempt2
+                                    RefreshHistoryAttempt attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetname,
                                         RefreshID = firstRequestId,
                                         PreviousRefreshTime = TimeSpan.FromSeconds(60)
                                     };
-                                    RHisAttempt2.Add(attempt);
+                                    RefreshHistoryAttempts.Add(attempt);
                                     emailBody.RefreshDetails.Clear();
                                     emailBody.RefreshDetails.Add(datasetname);
                                     emailBody.RefreshDetails.Add(datasetId);
@@ -419,14 +419,14 @@ namespace PowerAutomateFlowGenerator
                                     JObject previousFlow = value[1].ToObject<JObject>();
                                     string previousStartTime = previousFlow.Value<string>("startTime");
                                     TimeSpan previousRefreshTime = DateTime.ParseExact(previousFlow.Value<string>("endTime"), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(previousStartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                                    RHistroyAttempt2 attempt = new RHistroyAttempt2
+                                    RefreshHistoryAttempt attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetname,
                                         RefreshID = firstRequestId,
                                         PreviousRefreshTime = previousRefreshTime
                                     };
-                                    RHisAttempt2.Add(attempt);
+                                    RefreshHistoryAttempts.Add(attempt);
                                     emailBody.RefreshDetails.Clear();
                                     emailBody.RefreshDetails.Add(datasetname);
                                     emailBody.RefreshDetails.Add(datasetId);
@@ -447,14 +447,14 @@ namespace PowerAutomateFlowGenerator
 
                                 if (firstEndTime == null && firstRequestId != null)
                                 {
-                                    RHistroyAttempt2 attempt = new RHistroyAttempt2
+                                    RefreshHistoryAttempt attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetname,
                                         RefreshID = firstRequestId,
                                         PreviousRefreshTime = TimeSpan.FromSeconds(60)
                                     };
-                                    RHisAttempt2.Add(attempt);
+                                    RefreshHistoryAttempts.Add(attempt);
                                     emailBody.RefreshDetails.Clear();
                                     emailBody.RefreshDetails.Add(datasetname);
                                     emailBody.RefreshDetails.Add(datasetId);

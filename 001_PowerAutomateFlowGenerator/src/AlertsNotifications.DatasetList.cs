@@ -64,7 +64,7 @@ namespace PowerAutomateFlowGenerator
                             if (RefreshEnabled == "True")
                             {
                                 var DatasetName = ScheduleddatasetID.DisplayName;
-                                var datasetiD = ScheduleddatasetID.Name;
+                                var datasetId = ScheduleddatasetID.Name;
 
                                 var Days = datasetsResult["days"];
                                 // Schedule days and times are flattened into one comma-separated
@@ -79,11 +79,11 @@ namespace PowerAutomateFlowGenerator
                                 // This makes one extra history request per scheduled dataset,
                                 // awaited in sequence. Its RefreshType, RefreshTime,
                                 // AvgRefreshTime and Status fill the new row.
-                                var refreshTime = await GetUpdatedDatasethistory(datasetiD, DatasetName);
+                                var refreshTime = await GetUpdatedDatasethistory(datasetId, DatasetName);
                                 var newSched = new ScheduledDatasets
                                 {
                                     DatasetName = DatasetName,
-                                    DatasetID = datasetiD,
+                                    DatasetID = datasetId,
                                     ScheduledDays = ScheduledDays,
                                     ScheduledTime = ScheduledTime,
                                     ScheduledTimeZone = ScheduledTimeZone,

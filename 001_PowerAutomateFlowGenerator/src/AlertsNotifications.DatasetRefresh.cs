@@ -184,7 +184,7 @@ namespace PowerAutomateFlowGenerator
                             refreshHistoryEntries = refreshHistoryEntries.OrderByDescending(x => DateTime.TryParseExact(x.StartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime startTime) ? startTime : DateTime.MinValue).ToList();
                             // Assuming refreshHistoryEntries is a list of RefreshHistoryModel objects
                             dialog.DataContext = refreshHistoryEntries;
-                            dialog.dxg_datasethistort.ItemsSource = refreshHistoryEntries;
+                            dialog.dxg_datasethistory.ItemsSource = refreshHistoryEntries;
                             // The row count is set on static members before the dialog opens, so
                             // Refreshhistorycount reads this count.
                             RefreshHistory.rowcounter = refreshHistoryEntries.Count();

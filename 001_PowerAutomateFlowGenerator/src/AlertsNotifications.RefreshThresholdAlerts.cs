@@ -429,18 +429,18 @@ namespace PowerAutomateFlowGenerator
                                 {
                                     JObject secondRefresh = refreshes[1].ToObject<JObject>();
 
-                                    string firstsTartTime = secondRefresh.Value<string>("startTime");
+                                    string firstStartTime = secondRefresh.Value<string>("startTime");
                                     string firstendTime = secondRefresh.Value<string>("endTime");
-                                    TimeSpan firstrefreshDuration = DateTime.ParseExact(firstendTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(firstsTartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                    TimeSpan firstrefreshDuration = DateTime.ParseExact(firstendTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(firstStartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
-                                    var dRis2 = new RHistroyAttempt2
+                                    var attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetname,
                                         RefreshID = RefreshId,
                                         PreviousRefreshTime = firstrefreshDuration
                                     };
-                                    RHisAttempt2.Add(dRis2);
+                                    RefreshHistoryAttempts.Add(attempt);
                                     // capturing body to send email
                                     emailBodyContentBuilder.AppendLine("DatasetName:" + datasetname);
                                     emailBodyContentBuilder.AppendLine("DatasetID:" + datasetId);
@@ -468,14 +468,14 @@ namespace PowerAutomateFlowGenerator
                                 if (enTime == null && RefreshId != null)
                                 {
                                     TimeSpan refreshduration = TimeSpan.FromSeconds(60);
-                                    var dRis2 = new RHistroyAttempt2
+                                    var attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetname,
                                         RefreshID = RefreshId,
                                         PreviousRefreshTime = refreshduration
                                     };
-                                    RHisAttempt2.Add(dRis2);
+                                    RefreshHistoryAttempts.Add(attempt);
                                     emailBodyContentBuilder.AppendLine("DatasetName:" + datasetname);
                                     emailBodyContentBuilder.AppendLine("DatasetID:" + datasetId);
                                     emailBodyContentBuilder.AppendLine("RequestID:" + RefreshId);

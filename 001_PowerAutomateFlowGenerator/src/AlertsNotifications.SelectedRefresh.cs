@@ -377,14 +377,14 @@ namespace PowerAutomateFlowGenerator
                                     // Uses the fixed invariant pattern MM/dd/yyyy HH:mm:ss. Any
                                     // other timestamp shape throws, and the method returns null.
                                     var scndIndex_EndTime = DateTime.ParseExact(mostRecentAttempt_ScndIndex.Value<string>("endTime"), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) - DateTime.ParseExact(scndIndex_StartTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                                    var RhisAttempt2 = new RHistroyAttempt2
+                                    var attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetName,
                                         RefreshID = mostRecentRequestID,
                                         PreviousRefreshTime = scndIndex_EndTime
                                     };
-                                    this.RHisAttempt2.Add(RhisAttempt2);
+                                    this.RefreshHistoryAttempts.Add(attempt);
                                     emailBodyContentBuilder.AppendLine("DatasetName:" + datasetName);
                                     emailBodyContentBuilder.AppendLine("DatasetID:" + datasetId);
                                     emailBodyContentBuilder.AppendLine("RequestID:" + mostRecentRequestID);
@@ -405,14 +405,14 @@ namespace PowerAutomateFlowGenerator
                                 // a fixed 60-second previous refresh time.
                                 if (mostRecentEndTime == null && mostRecentRequestID != null)
                                 {
-                                    var RhisAttempt2 = new RHistroyAttempt2
+                                    var attempt = new RefreshHistoryAttempt
                                     {
                                         DatasetID = datasetId,
                                         DatasetName = datasetName,
                                         RefreshID = mostRecentRequestID,
                                         PreviousRefreshTime = TimeSpan.FromSeconds(60)
                                     };
-                                    this.RHisAttempt2.Add(RhisAttempt2);
+                                    this.RefreshHistoryAttempts.Add(attempt);
                                     emailBodyContentBuilder.AppendLine("DatasetName:" + datasetName);
                                     emailBodyContentBuilder.AppendLine("DatasetID:" + datasetId);
                                     emailBodyContentBuilder.AppendLine("RequestID:" + mostRecentRequestID);

@@ -112,7 +112,7 @@ namespace PowerAutomateFlowGenerator
         public List<Datasets> datasetList = new List<Datasets>();
         public List<Reports> reportDetails = new List<Reports>();
         public List<DashboardList> dashboardlist = new List<DashboardList>();
-        public List<RHistroyAttempt2> RHisAttempt2 = new List<RHistroyAttempt2>();
+        public List<RefreshHistoryAttempt> RefreshHistoryAttempts = new List<RefreshHistoryAttempt>();
 
 
 
@@ -365,7 +365,7 @@ namespace PowerAutomateFlowGenerator
 
             dxg_UnUsedData.Height = DynamicHeight;
             dxg_SubscriptionDetails.Height = HalfDynamicHeight;
-            dxg_RepportSubscriptionDetails.Height = HalfDynamicHeight;
+            dxg_ReportSubscriptionDetails.Height = HalfDynamicHeight;
 
             dxg_GatewayDetails.Height = DynamicHeight;
         }

@@ -35,20 +35,20 @@ namespace PowerAutomateFlowGenerator
     public partial class AlertsNotifications : Window
     {
         /// <summary>
-        /// Walks RHisAttempt2 and reads each dataset's refresh history. Once the latest refresh has
+        /// Walks RefreshHistoryAttempts and reads each dataset's refresh history. Once the latest refresh has
         /// finished, it updates the matching grid row and mails the details. Only entries whose
         /// mail went out are removed, so the rest are tried again on the next call.
         /// </summary>
         private async void ChkRHistoryList(object state)
         {
-            if (RHisAttempt2.Count > 0)
+            if (RefreshHistoryAttempts.Count > 0)
             {
                 List<string> DatasetID_toRemove = new List<string>();
 
-                // Loop through each item in the RHisAttempt2 list
-                for (int i = RHisAttempt2.Count - 1; i >= 0; i--)
+                // Loop through each item in the RefreshHistoryAttempts list
+                for (int i = RefreshHistoryAttempts.Count - 1; i >= 0; i--)
                 {
-                    var item = RHisAttempt2[i];
+                    var item = RefreshHistoryAttempts[i];
                     string DatasetID = item.DatasetID;
                     string DatasetName = item.DatasetName;
                     string RefreshID = item.RefreshID;
@@ -274,7 +274,7 @@ namespace PowerAutomateFlowGenerator
                             }
 
                             // Mail is sent only once a finished refresh has been found. If sending
-                            // fails, the dataset stays in RHisAttempt2.
+                            // fails, the dataset stays in RefreshHistoryAttempts.
                             bool isMailSend = await SendAlertBackground(LoginMain.usersDetails.EmailId, "Dataset Refresh Details", "Background Refresh Details");
 
                             if (isMailSend == true)
@@ -307,7 +307,7 @@ namespace PowerAutomateFlowGenerator
                 {
                     // An entry is removed when a collected ID contains its DatasetID as a
                     // substring. Every entry with that ID goes, not just the one that was mailed.
-                    RHisAttempt2.RemoveAll(item => DatasetID_toRemove.Any(list => list.Contains(item.DatasetID)));
+                    RefreshHistoryAttempts.RemoveAll(item => DatasetID_toRemove.Any(list => list.Contains(item.DatasetID)));
                 }
             }
 
@@ -452,9 +452,9 @@ namespace PowerAutomateFlowGenerator
                                         {
                                             DateTime startDateZoneTime;
                                             //Its time to compare ... matching the time and time zone...
-                                            string[] converttTimeZone = availTimeZones.Split(new[] { ')', ',' });
+                                            string[] timeZoneParts = availTimeZones.Split(new[] { ')', ',' });
 
-                                            foreach (var zone in converttTimeZone)
+                                            foreach (var zone in timeZoneParts)
                                             {
                                                 // Replace spaces with underscores in the timezone name
                                                 string timeZoneName = zone.Trim().Replace(" ", "_");

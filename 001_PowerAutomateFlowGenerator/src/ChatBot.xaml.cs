@@ -78,7 +78,7 @@ namespace PowerAutomateFlowGenerator
         }
         private async Task<bool> LoadCredentials()
         {
-            bool isDataAvaliable = false;
+            bool isDataAvailable = false;
             try
             {
                 Credentials clientDetails = await App.CommonService.GetClientCredentials(LoginMain.usersDetails.EmailId);
@@ -90,14 +90,14 @@ namespace PowerAutomateFlowGenerator
                     smtpPort = int.Parse(clientDetails.SMTPPort);
                     smtpUsername = clientDetails.SMTPUsername;
                     smtpPassword = clientDetails.SMTPPassword;
-                    isDataAvaliable = true;
+                    isDataAvailable = true;
                 }
-                return isDataAvaliable;
+                return isDataAvailable;
             }
             catch(Exception ex)
             {
                 logger.LogError(ex, "LoadCredentials in ChatBOT.xaml.cs");
-                return isDataAvaliable;
+                return isDataAvailable;
             }
         }
         private void ShowGreeting()

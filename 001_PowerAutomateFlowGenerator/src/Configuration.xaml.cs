@@ -53,7 +53,7 @@ namespace PowerAutomateFlowGenerator
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         private List<RefreshThreshold> dataCollection = new List<RefreshThreshold>();
-        private List<TryThresholdBinding> clearRefereshThreshold = new List<TryThresholdBinding>();
+        private List<TryThresholdBinding> clearRefreshThreshold = new List<TryThresholdBinding>();
 
 
         public int GatewayThreshold
@@ -243,7 +243,7 @@ namespace PowerAutomateFlowGenerator
         /// which makes that dataset the last one. When the folder, the file or the "dataCollection"
         /// key is absent, the statics are not touched and keep their earlier values.
         /// </summary>
-        public async static Task getallrefreshthreshould()
+        public async static Task GetAllRefreshThresholds()
         {
             string clientName = AlertsNotifications.GetClientName();
             string filePath = Path.Combine(AlertsNotifications.rootFolderPath, clientName);
@@ -391,7 +391,7 @@ namespace PowerAutomateFlowGenerator
                 {
                     configDatasetList_data.Clear();
                     ttblist.Clear();
-                    clearRefereshThreshold.Clear();
+                    clearRefreshThreshold.Clear();
                     string APIcall = null;
                     string selectedWorkspaceName2 = (string)conf_cmbWorkspace.SelectedItem;
                     // The combo box lists the dictionary's values (names), so the ID is looked up
@@ -516,16 +516,16 @@ namespace PowerAutomateFlowGenerator
                                     {
                                         // When the history is empty, the duration falls back to
                                         // TimeSpan.Zero.
-                                        TimeSpan? converToTime = null;
+                                        TimeSpan? convertedTime = null;
 
                                         string timespan = "No Data";
                                         if (timespan != "No Data")
-                                            converToTime = TimeSpan.Parse(timespan);
+                                            convertedTime = TimeSpan.Parse(timespan);
 
 
-                                        TimeSpan? refereshtime = converToTime;
+                                        TimeSpan? refreshTime = convertedTime;
                                    
-                                        RefreshTime = refereshtime.HasValue ? refereshtime.GetValueOrDefault() : TimeSpan.Zero;
+                                        RefreshTime = refreshTime.HasValue ? refreshTime.GetValueOrDefault() : TimeSpan.Zero;
                                     }
                                     Datasets ds = new Datasets
                                     {
@@ -533,11 +533,11 @@ namespace PowerAutomateFlowGenerator
                                         DisplayName = DatasetName,
                                         RefreshTime = RefreshTime
                                     };
-                                    // The add must come before the await. getallrefreshthreshould
+                                    // The add must come before the await. GetAllRefreshThresholds
                                     // reads its values from the last entry of
                                     // configDatasetList_data.
                                     configDatasetList_data.Add(ds);
-                                    await getallrefreshthreshould();
+                                    await GetAllRefreshThresholds();
                                     var combined_ted_time = new TryThresholdBinding
                                     {
                                         DatasetName = DatasetName,
@@ -634,13 +634,13 @@ namespace PowerAutomateFlowGenerator
                             }
                             // Iterates over a copy (ToList) because entries are removed from the
                             // JArray while looping.
-                            if (clearRefereshThreshold != null)
+                            if (clearRefreshThreshold != null)
                             {
                             // Iterate through the existing dataCollection_getjson
                             foreach (JObject existingObject in dataCollection_getjson.ToList())
                             {
                                 // Check if there is an item in the cleared list that matches
-                                if (clearRefereshThreshold.Any(item => item.DatasetID.ToString() == existingObject["Name"].ToString() &&
+                                if (clearRefreshThreshold.Any(item => item.DatasetID.ToString() == existingObject["Name"].ToString() &&
                                                         item.DatasetName.ToString() == existingObject["DisplayName"].ToString()))
                                 {
                                     // Remove the item from dataCollection_getjson
@@ -673,7 +673,7 @@ namespace PowerAutomateFlowGenerator
                 // The pending lists are emptied only after a successful pass. After an exception
                 // they are kept, so the next save retries them.
                 dataCollection.Clear();
-                clearRefereshThreshold.Clear();
+                clearRefreshThreshold.Clear();
                 return checkDeleteFile;
             }
             catch (Exception ex)
@@ -699,7 +699,7 @@ namespace PowerAutomateFlowGenerator
             TryThresholdBinding ttb = (TryThresholdBinding)((System.Windows.Controls.Button)sender).DataContext;
             ttb.RefreshHours = 0;
             ttb.RefreshMinutes = 0;
-            clearRefereshThreshold.Add(ttb);
+            clearRefreshThreshold.Add(ttb);
             CollectionViewSource.GetDefaultView(UI_Instance.dataGrid.ItemsSource).Refresh();
         }
         /// <summary>

@@ -74,12 +74,12 @@ namespace PowerAutomateFlowGenerator
 
         private async void ResendButton_Click(object sender, RoutedEventArgs e)
         {
-            List<string> receipients = new List<string>();
+            List<string> recipients = new List<string>();
             StringBuilder emailBodyContentBuilder = new StringBuilder();
             try
             {
                 Cursor = System.Windows.Input.Cursors.Wait;
-                receipients.Add(LoginMain.userid);
+                recipients.Add(LoginMain.userid);
                 var resultset = await App.CommonService.GetUserDetails(LoginMain.userid);
                 if (resultset.LicenseKey != "[=eXp!rEd=]")
                 {
@@ -92,7 +92,7 @@ namespace PowerAutomateFlowGenerator
                     string emailcontent = emailBodyContentBuilder.ToString();
                     CommonEmailBody commonEmailBody = new CommonEmailBody
                     {
-                        Receipents = receipients,
+                        Receipents = recipients,
                         Content = emailcontent,
                         Subject = "PowerIQ Licensekey"
                     };
@@ -112,7 +112,7 @@ namespace PowerAutomateFlowGenerator
             finally
             {
                 this.Cursor = System.Windows.Input.Cursors.Arrow;
-                receipients = null;
+                recipients = null;
                 emailBodyContentBuilder?.Clear();
             }
         }

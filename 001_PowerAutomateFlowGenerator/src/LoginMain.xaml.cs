@@ -226,7 +226,7 @@ namespace PowerAutomateFlowGenerator
         {
             try
             {
-                var ComputerInfo = await App.CommonService.GetDevicInfo();
+                var ComputerInfo = await App.CommonService.GetDeviceInfo();
                 // An existing password that is not a bcrypt hash is compared as plain text. On a
                 // match it is replaced by a bcrypt hash, so each account is upgraded on its first
                 // successful login.

@@ -150,7 +150,7 @@ namespace PowerAutomateFlowGenerator
             try
             {
                 {
-                    string refresh_datasename = AlertsNotifications.datasetName;
+                    string refresh_datasetname = AlertsNotifications.datasetName;
 
                     RecipientEmails recipientEmails = new RecipientEmails();
                     recipientEmails.Owner = this;
@@ -222,7 +222,7 @@ namespace PowerAutomateFlowGenerator
                                         specificFieldsList.Add(new
                                         {
                                             reportname = attachment.Name.Split('.')[0],
-                                            datasetname = refresh_datasename,
+                                            datasetname = refresh_datasetname,
                                             AccessUserEmail = recipient,
                                             AlertCategory = "Dataset Refresh History Share alert",
                                             EmailSendTime = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"),
@@ -322,10 +322,10 @@ namespace PowerAutomateFlowGenerator
         {
             // Reassigns the whole column's CellStyle on each row, so only the last visible row's
             // value decides the final colour.
-            for (int rowIndex = 0; rowIndex < dxg_datasethistort.VisibleRowCount; rowIndex++)
+            for (int rowIndex = 0; rowIndex < dxg_datasethistory.VisibleRowCount; rowIndex++)
             {
-                string value = dxg_datasethistort.GetCellValue(rowIndex, columnName)?.ToString();
-                TableView tableView = dxg_datasethistort.View as TableView;
+                string value = dxg_datasethistory.GetCellValue(rowIndex, columnName)?.ToString();
+                TableView tableView = dxg_datasethistory.View as TableView;
 
                 Style columncontetnstyle = new Style();
 
@@ -343,7 +343,7 @@ namespace PowerAutomateFlowGenerator
 
         }
 
-        public void Dxg_datasethistort_CustomRowCellStyle(object sender, RowCellStyleEventArgs e)
+        public void Dxg_datasethistory_CustomRowCellStyle(object sender, RowCellStyleEventArgs e)
         {
             if (e.Column.FieldName == "Status")
             {

@@ -320,7 +320,7 @@ namespace PowerAutomateFlowGenerator
                     }
                 }
 
-                var strUserInfo = await App.CommonService.GetDevicInfo();
+                var strUserInfo = await App.CommonService.GetDeviceInfo();
                 var userDeviceInfo = new BsonDocument
                     {
                         { "HostName", strUserInfo.HostName },

@@ -53,8 +53,8 @@ namespace PowerAutomateFlowGenerator
         {
             if (isAdmin)
             {
-                Adduserwrkspc adduserwrkspc = new Adduserwrkspc() { Owner = this };
-                adduserwrkspc.ShowDialog();
+                AddUserWorkspace addUserWorkspace = new AddUserWorkspace() { Owner = this };
+                addUserWorkspace.ShowDialog();
             }
             else
             {

@@ -7,14 +7,14 @@ using System.Windows.Controls;
 namespace PowerAutomateFlowGenerator
 {
     /// <summary>
-    /// Both button properties must be assigned before SomeMethod is called, or it throws
+    /// Both button properties must be assigned before DisableUserButtons is called, or it throws
     /// NullReferenceException.
     /// </summary>
     public class UI_Instance
     {
         public Button btn_EditUser { get; set; }
         public Button btn_DeleteUser { get; set; }
-        public void SomeMethod()
+        public void DisableUserButtons()
         {
             btn_EditUser.IsEnabled = false;
             btn_DeleteUser.IsEnabled = false;

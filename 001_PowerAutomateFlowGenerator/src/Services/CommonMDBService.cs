@@ -220,7 +220,7 @@ namespace PowerAutomateFlowGenerator.Services
             { logger.LogError(ex, "CommonEmail Method"); }
         }
 
-        public async Task CommonSendEmailWithAttachement(CommonEmailBodyAttachment commonEmailBody)
+        public async Task CommonSendEmailWithAttachment(CommonEmailBodyAttachment commonEmailBody)
         {
             try
             {
@@ -312,7 +312,7 @@ namespace PowerAutomateFlowGenerator.Services
             }
         }
 
-        public async Task<UserDeviceInfo> GetDevicInfo()
+        public async Task<UserDeviceInfo> GetDeviceInfo()
         {
             var deviceInfo = new UserDeviceInfo();
             try
