@@ -47,12 +47,12 @@ namespace PowerAutomateFlowGenerator
                 foreach (var filePath in allFiles)
                 {
                     var modelCheck = Path.GetFileName(Path.GetDirectoryName(filePath));
-                    string myModelVariable = "";
+                    string modelName = "";
                     // For database.json and model.tmd, the model name comes from the parent
                     // folder's name.
                     if (filePath.EndsWith("database.json") || filePath.EndsWith("model.tmd"))
                     {
-                        myModelVariable = modelCheck;
+                        modelName = modelCheck;
                     }
                     else if (modelCheck.Contains(".Dataset") || modelCheck.Contains(".SemanticModel"))
                     {
@@ -61,15 +61,15 @@ namespace PowerAutomateFlowGenerator
                         {
                             datasetIndex = modelCheck.IndexOf(".SemanticModel");
                         }
-                        myModelVariable = modelCheck.Substring(0, datasetIndex);
+                        modelName = modelCheck.Substring(0, datasetIndex);
                     }
                     else if (Path.GetDirectoryName(filePath) == folderPath)
                     {
-                        myModelVariable = Path.GetFileNameWithoutExtension(filePath);
+                        modelName = Path.GetFileNameWithoutExtension(filePath);
                     }
                     else
                     {
-                        myModelVariable = modelCheck;
+                        modelName = modelCheck;
                     }
                     var DAanalyzer = new Analyzer();
                     var loadedModel = new TabularModelHandler(filePath, null).Model;
@@ -83,7 +83,7 @@ namespace PowerAutomateFlowGenerator
                     dataList.Clear();
                     foreach (var result in DAanalyzer.AnalyzeAll().ToList())
                     {
-                        var extractData = ListExtract.FromResult(result, myModelVariable);
+                        var extractData = ListExtract.FromResult(result, modelName);
 
                         dataList.Add(extractData);
                     }

@@ -335,11 +335,11 @@ namespace PowerAutomateFlowGenerator
 
                     if (existingData.ContainsKey("DatasetRefreshAlert"))
                     {
-                        JArray existingDatasetraAlert = (JArray)existingData["DatasetRefreshAlert"];
+                        JArray existingDatasetRefreshAlert = (JArray)existingData["DatasetRefreshAlert"];
                         // An empty list makes index 0 throw. The catch then logs the error and the
                         // file is left unchanged. No check is made for an alert that is already
                         // stored, so a repeated alert is appended again.
-                        existingDatasetraAlert.Add((JObject)JObject.FromObject(DatasetRefreshAlert[0]));
+                        existingDatasetRefreshAlert.Add((JObject)JObject.FromObject(DatasetRefreshAlert[0]));
 
                     }
                     else

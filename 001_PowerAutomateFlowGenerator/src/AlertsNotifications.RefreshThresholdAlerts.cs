@@ -420,12 +420,12 @@ namespace PowerAutomateFlowGenerator
                                 string starttime = (string)firstRefresh["startTime"];
                                 string status = (string)firstRefresh["status"];
                                 status = status == "Unknown" ? "In Progress" : status;
-                                string enTime = (string)firstRefresh["endTime"];
+                                string firstRefreshEndTime = (string)firstRefresh["endTime"];
 
                                 // A running refresh that has an earlier entry uses the second
                                 // entry's duration as the previous refresh time. That second entry
                                 // must have both times in the exact format, or ParseExact throws.
-                                if (refreshes.Count >= 2 && enTime == null && RefreshId != null)
+                                if (refreshes.Count >= 2 && firstRefreshEndTime == null && RefreshId != null)
                                 {
                                     JObject secondRefresh = refreshes[1].ToObject<JObject>();
 
@@ -465,7 +465,7 @@ namespace PowerAutomateFlowGenerator
                                 }
                                 // A running refresh without a usable earlier entry records a fixed
                                 // previous time of 60 seconds.
-                                if (enTime == null && RefreshId != null)
+                                if (firstRefreshEndTime == null && RefreshId != null)
                                 {
                                     TimeSpan refreshduration = TimeSpan.FromSeconds(60);
                                     var attempt = new RefreshHistoryAttempt

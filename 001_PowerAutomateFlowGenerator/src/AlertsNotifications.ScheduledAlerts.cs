@@ -149,14 +149,14 @@ namespace PowerAutomateFlowGenerator
                         default:
                             // This is the default branch: refresh history for the dataset,
                             // filtered to UTC today or yesterday.
-                            string refershurl = $"https://api.powerbi.com/v1.0/myorg/datasets/{selectedDatasetId}/refreshes";
+                            string refreshUrl = $"https://api.powerbi.com/v1.0/myorg/datasets/{selectedDatasetId}/refreshes";
 
                             var httpClient = new HttpClient
                             {
                                 DefaultRequestHeaders = { { "Authorization", "Bearer " + accessToken } }
                             };
 
-                            var reportResponse = await httpClient.GetAsync(refershurl);
+                            var reportResponse = await httpClient.GetAsync(refreshUrl);
                             if (reportResponse.IsSuccessStatusCode)
                             {
                                 var reportRoot = JObject.Parse(await reportResponse.Content.ReadAsStringAsync());

@@ -206,7 +206,7 @@ namespace PowerAutomateFlowGenerator
                             string Email = (string)item["emailAddress"];
                             string GroupAccess = (string)item["groupUserAccessRight"];
                             string PrincipalType = (string)item["principalType"];
-                            var Workspaceuserss = new Workspaceusers
+                            var workspaceUser = new Workspaceusers
                             {
                                 Name = DisplayName,
                                 EmailID = Email,
@@ -214,7 +214,7 @@ namespace PowerAutomateFlowGenerator
                                 PrincipalType = PrincipalType,
                                 Index = 1   //to select the Index in combobox
                             };
-                            Workspaceuser.Add(Workspaceuserss);
+                            Workspaceuser.Add(workspaceUser);
 
                         }
                         loadingscreen.IsSplashScreenShown = false;
@@ -280,9 +280,9 @@ namespace PowerAutomateFlowGenerator
                         // Handle the selected item as needed
                         var ShareInstance = new ShareDataset();
                         ShareInstance.ShowDialog();
-                        // isDialogcl set by the dialog means the user cancelled, so nothing is
+                        // isDialogCancelled set by the dialog means the user cancelled, so nothing is
                         // shared.
-                        if (ShareInstance.isDialogcl)
+                        if (ShareInstance.isDialogCancelled)
                         {
                             return;
                         }

@@ -68,7 +68,7 @@ namespace PowerAutomateFlowGenerator
         private Shareworkspace shareWorkspaceInstance;
 
         private System.Threading.Timer GatewayTimer;
-        private static System.Threading.Timer RHistory2Timer;
+        private static System.Threading.Timer refreshHistoryTimer;
 
         public DateTime startTime;
         public DateTime endTime;
@@ -308,7 +308,7 @@ namespace PowerAutomateFlowGenerator
             // Fires immediately and then every 2 minutes on a thread-pool thread. The static field
             // keeps the timer reachable for as long as the type lives, so it keeps running after
             // this window closes.
-            RHistory2Timer = new System.Threading.Timer(ChkRHistoryList, null, TimeSpan.Zero, TimeSpan.FromMinutes(2));
+            refreshHistoryTimer = new System.Threading.Timer(ChkRHistoryList, null, TimeSpan.Zero, TimeSpan.FromMinutes(2));
             Loaded += AlertsNotifications_Loaded;
 
             PelletoLiveLogo = "https://company.example/wp-content/uploads/2022/11/Company-Logo2.png";

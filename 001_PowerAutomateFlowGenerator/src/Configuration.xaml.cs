@@ -30,7 +30,7 @@ namespace PowerAutomateFlowGenerator
         #region Variables
         public static Configuration UI_Instance;
         public static List<Datasets> configDatasetList_data = new List<Datasets>();
-        public static List<TryThresholdBinding> ttblist = new List<TryThresholdBinding>();
+        public static List<TryThresholdBinding> thresholdBindings = new List<TryThresholdBinding>();
         public static List<string> ThresholdTimeList = new List<string>();
         public static AlertsNotifications _alertsNotifications;
         private int _gatewayThreshold;
@@ -106,14 +106,14 @@ namespace PowerAutomateFlowGenerator
             ThresholdTimeList = new List<string>() { "1 second", "5 minute", "10 minute", "15 minute", "20 minute", "25 minute", "30 minute", "35 minute", "40 minute", "45 minute", "50 minute", "55 minute", "60 minute" };
             _dbContextdata = MongoDbContext.Instance;
             strclient = LoginMain.usersDetails.FirstName + " " + LoginMain.usersDetails.LastName;
-            var optionss = new List<TimeOption>
+            var gatewayThresholdOptions = new List<TimeOption>
             {
                 new TimeOption { Value = 15, Display = "15 minutes" },
                 new TimeOption { Value = 30, Display = "30 minutes" },
                  new TimeOption { Value = 45, Display = "45 minutes" },
                 new TimeOption { Value = 60, Display = "60 minutes" }
             };
-            cmb_gatewayThreshold.ItemsSource = optionss;
+            cmb_gatewayThreshold.ItemsSource = gatewayThresholdOptions;
                 ConfigurationManager.Instance.LoadConfiguration();
                 txt_ClientID.Text = ConfigurationManager.Instance.ClientID ?? string.Empty;
                 txt_TenantID.Text = ConfigurationManager.Instance.TenantID ?? string.Empty;
@@ -390,7 +390,7 @@ namespace PowerAutomateFlowGenerator
                 if (AlertsNotifications.MSData)
                 {
                     configDatasetList_data.Clear();
-                    ttblist.Clear();
+                    thresholdBindings.Clear();
                     clearRefreshThreshold.Clear();
                     string APIcall = null;
                     string selectedWorkspaceName2 = (string)conf_cmbWorkspace.SelectedItem;
@@ -453,11 +453,11 @@ namespace PowerAutomateFlowGenerator
                             APIcall = $"https://api.powerbi.com/v1.0/myorg/groups/" + selectedWorkspaceID2 + "/datasets";
                         }
 
-                        var httpClient4 = new HttpClient
+                        var datasetsHttpClient = new HttpClient
                         {
                             DefaultRequestHeaders = { { "Authorization", "Bearer " + accesstoken } }
                         };
-                        var response1 = await httpClient4.GetAsync(APIcall);
+                        var response1 = await datasetsHttpClient.GetAsync(APIcall);
                         if (response1.IsSuccessStatusCode)
                         {
                             var responseContent1 = await response1.Content.ReadAsStringAsync();
@@ -538,7 +538,7 @@ namespace PowerAutomateFlowGenerator
                                     // configDatasetList_data.
                                     configDatasetList_data.Add(ds);
                                     await GetAllRefreshThresholds();
-                                    var combined_ted_time = new TryThresholdBinding
+                                    var thresholdRow = new TryThresholdBinding
                                     {
                                         DatasetName = DatasetName,
                                         DatasetID = DatasetID,
@@ -547,11 +547,11 @@ namespace PowerAutomateFlowGenerator
                                         RefreshMinutes = spinEditMinutes_values
 
                                     };
-                                    ttblist.Add(combined_ted_time);
+                                    thresholdBindings.Add(thresholdRow);
                                 }
                             }
                             // The spinner is hidden on this path and in the branches below.
-                            UI_Instance.dataGrid.ItemsSource = ttblist;
+                            UI_Instance.dataGrid.ItemsSource = thresholdBindings;
                             UI_Instance.Config_loadingscreen.IsSplashScreenShown = false;
                             return;
                         }
@@ -649,8 +649,8 @@ namespace PowerAutomateFlowGenerator
                             }
                         }
 
-                        string rt1rt = JsonConvert.SerializeObject(jsonData, Newtonsoft.Json.Formatting.Indented);
-                        System.IO.File.WriteAllText(filePath_json, rt1rt);
+                        string thresholdJson = JsonConvert.SerializeObject(jsonData, Newtonsoft.Json.Formatting.Indented);
+                        System.IO.File.WriteAllText(filePath_json, thresholdJson);
                         
 
                         checkDeleteFile = true;
@@ -696,10 +696,10 @@ namespace PowerAutomateFlowGenerator
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             string senderName = ((System.Windows.Controls.Button)sender).Name;
-            TryThresholdBinding ttb = (TryThresholdBinding)((System.Windows.Controls.Button)sender).DataContext;
-            ttb.RefreshHours = 0;
-            ttb.RefreshMinutes = 0;
-            clearRefreshThreshold.Add(ttb);
+            TryThresholdBinding thresholdBinding = (TryThresholdBinding)((System.Windows.Controls.Button)sender).DataContext;
+            thresholdBinding.RefreshHours = 0;
+            thresholdBinding.RefreshMinutes = 0;
+            clearRefreshThreshold.Add(thresholdBinding);
             CollectionViewSource.GetDefaultView(UI_Instance.dataGrid.ItemsSource).Refresh();
         }
         /// <summary>
@@ -711,29 +711,27 @@ namespace PowerAutomateFlowGenerator
         {
             var senderName = ((FrameworkElement)sender).Name;
             decimal EditValue = (decimal)e.NewValue;
-            var something = ((FrameworkElement)sender).DataContext;
-            if (something is TryThresholdBinding ttb)
+            if (((FrameworkElement)sender).DataContext is TryThresholdBinding thresholdBinding)
             {
-                TryThresholdBinding trythresholdbinding = (TryThresholdBinding)((FrameworkElement)sender).DataContext;
-                if (trythresholdbinding != null)
+                if (thresholdBinding != null)
                 {
-                    parameter1 = trythresholdbinding.DatasetID;
-                    parameter2 = trythresholdbinding.DatasetName;
+                    parameter1 = thresholdBinding.DatasetID;
+                    parameter2 = thresholdBinding.DatasetName;
                     
                     if (senderName == "Spin_Hours")
                     {
-                        trythresholdbinding.RefreshHours = EditValue;
+                        thresholdBinding.RefreshHours = EditValue;
                     }
                     else
                     {
-                        trythresholdbinding.RefreshMinutes = EditValue;
+                        thresholdBinding.RefreshMinutes = EditValue;
                     }
                     // Check if an item with the same Name and DisplayName already exists in the collection
                     var existingItem = dataCollection.FirstOrDefault(item => item.Name == parameter1 && item.DisplayName == parameter2);
                     if (existingItem != null)
                     {
                         // Update the existing item with the updated values
-                        existingItem.RefreshThreshold_Time = $"{trythresholdbinding.RefreshHours}:{trythresholdbinding.RefreshMinutes}";
+                        existingItem.RefreshThreshold_Time = $"{thresholdBinding.RefreshHours}:{thresholdBinding.RefreshMinutes}";
                         selectedValuedatalist = existingItem.RefreshThreshold_Time;
                         return;
                     }
@@ -742,7 +740,7 @@ namespace PowerAutomateFlowGenerator
                         {
                             Name = parameter1,
                             DisplayName = parameter2,
-                            RefreshThreshold_Time = $"{trythresholdbinding.RefreshHours}:{trythresholdbinding.RefreshMinutes}"
+                            RefreshThreshold_Time = $"{thresholdBinding.RefreshHours}:{thresholdBinding.RefreshMinutes}"
                         };
 
                         dataCollection.Add(newItem);
@@ -782,17 +780,17 @@ namespace PowerAutomateFlowGenerator
                     return;
                 }
                
-                TestEmail tu = new TestEmail();
+                TestEmail testEmail = new TestEmail();
                 // int.Parse throws on a non-numeric port. The catch logs the error, and no message
                 // is shown to the user.
-                tu.SMTPPort = int.Parse(txt_smtpPort.Text);
-                tu.SMTPHost = txt_smtpHost.Text;
-                tu.SMTPPassword = txt_smtpPassword.Text;
-                tu.SMTPUserName = txt_smtpUsername.Text;
-                tu.Subject = "Test Email";
-                tu.Content = "Mail has been triggered to test the SMTP details and it was successful";
-                tu.UserEmail = LoginMain.userid;
-                if (await App.CommonService.TestSendEmail(tu))
+                testEmail.SMTPPort = int.Parse(txt_smtpPort.Text);
+                testEmail.SMTPHost = txt_smtpHost.Text;
+                testEmail.SMTPPassword = txt_smtpPassword.Text;
+                testEmail.SMTPUserName = txt_smtpUsername.Text;
+                testEmail.Subject = "Test Email";
+                testEmail.Content = "Mail has been triggered to test the SMTP details and it was successful";
+                testEmail.UserEmail = LoginMain.userid;
+                if (await App.CommonService.TestSendEmail(testEmail))
                 {
                     MessageBoxHelper.ShowMessageInformation("SMTP credentials are valid, and the test email was sent to logged in user successfully!", "Information");
                     return;

@@ -327,18 +327,18 @@ namespace PowerAutomateFlowGenerator
                 string value = dxg_datasethistory.GetCellValue(rowIndex, columnName)?.ToString();
                 TableView tableView = dxg_datasethistory.View as TableView;
 
-                Style columncontetnstyle = new Style();
+                Style columnContentStyle = new Style();
 
                 if (value == "Completed")
                 {
-                    columncontetnstyle.Setters.Add(new Setter(TextElement.ForegroundProperty, Brushes.Green));
+                    columnContentStyle.Setters.Add(new Setter(TextElement.ForegroundProperty, Brushes.Green));
                 }
                 else if (value == "Failed")
                 {
-                    columncontetnstyle.Setters.Add(new Setter(TextElement.ForegroundProperty, Brushes.Red));
+                    columnContentStyle.Setters.Add(new Setter(TextElement.ForegroundProperty, Brushes.Red));
                 }
 
-                tableView.Grid.Columns[columnName].CellStyle = columncontetnstyle;
+                tableView.Grid.Columns[columnName].CellStyle = columnContentStyle;
             }           
 
         }

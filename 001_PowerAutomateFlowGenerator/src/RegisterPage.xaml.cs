@@ -213,9 +213,7 @@ namespace PowerAutomateFlowGenerator
                     GenerateCaptcha(); // Generate a new CAPTCHA
                     return;
                 }
-                var ischeak = chkAgreedTerms.IsChecked;
-                bool itsnotcheked = false;
-                if (ischeak == itsnotcheked)
+                if (chkAgreedTerms.IsChecked == false)
                 {
                     MessageBoxHelper.ShowMessageExclamation("Please agree to the terms and conditions to continue.", "Attention");
                     chkAgreedTerms.Focus();

@@ -85,7 +85,7 @@ namespace PowerAutomateFlowGenerator
             var ChkBoxes = new[] { chk_sunday, chk_monday, chk_tuesday, chk_wednesday, chk_thursday, chk_friday, chk_saturday };
             // Lists the hour boxes for rows 0 to 7, so the restore loop below can fill all eight
             // times.
-            var time1stsList = new[] { cmb_firstTime, cmb_SecTime, cmb_ThirdTime, cmb_fourthTime, cmb_fifthTime, cmb_SixthTime, cmb_SeventhTime, cmb_EighthTime };
+            var timeComboBoxes = new[] { cmb_firstTime, cmb_SecTime, cmb_ThirdTime, cmb_fourthTime, cmb_fifthTime, cmb_SixthTime, cmb_SeventhTime, cmb_EighthTime };
             var minlist = new[] { cmb_firstMin,cmb_secMin,cmb_thirdMin,cmb_fourthMin, cmb_fifthMin, cmb_sixthMin,cmb_seventhMin, cmb_eightMin};
             var times = new List<string>();
             var minutes = new List<string> { "00", "30" };
@@ -196,7 +196,7 @@ namespace PowerAutomateFlowGenerator
 
             }
             // Capped at eight, the number of time rows. Entries not in "HH:mm" form are skipped.
-            for (int i = 0; i < Math.Min(SelTimes.Length, time1stsList.Length); i++)
+            for (int i = 0; i < Math.Min(SelTimes.Length, timeComboBoxes.Length); i++)
             {
                 var timeComponents = SelTimes[i].Split(':');
                 // Values must match the list items exactly, for example "09" and "30". Minutes
@@ -205,49 +205,49 @@ namespace PowerAutomateFlowGenerator
                 {
                     if (i == 0)
                     {
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedValue = timeComponents[1];
                     }
                     if (i == 1)
                     {
                         stack_time1.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedValue = timeComponents[1];
                     }
                     if (i == 2)
                     {
                         stack_time2.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedValue = timeComponents[1];
                     }
                     if (i == 3)
                     {
                         stack_time3.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedItem = timeComponents[1];
                     }
                     if (i == 4)
                     {
                         stack_time4.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedItem = timeComponents[1];
                     }
                     if(i == 5)
                     {
                         stack_time5.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedItem = timeComponents[1];
                     }
                     if(i == 6)
                     {
                         stack_time6.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedItem = timeComponents[1];
                     }
                     if(i == 7)
                     {
                         stack_time7.Visibility = Visibility.Visible;
-                        time1stsList[i].SelectedValue = timeComponents[0];
+                        timeComboBoxes[i].SelectedValue = timeComponents[0];
                         minlist[i].SelectedItem = timeComponents[1];
                     }
                 }
@@ -484,10 +484,10 @@ namespace PowerAutomateFlowGenerator
                     // with the schedule read back from the service.
                     if (response.IsSuccessStatusCode && AlertsNotifications.SchButtonName == "btn_SchRefresh_SchDatasets" && chk_enableSchRefresh.IsChecked == true)
                     {
-                        ScheduledDatasets sd = await GetScheduledataRow(DatasetID);
-                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledDays = sd.ScheduledDays;
-                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledTimeZone = sd.ScheduledTimeZone;
-                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledTime = sd.ScheduledTime;
+                        ScheduledDatasets scheduledRow = await GetScheduledataRow(DatasetID);
+                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledDays = scheduledRow.ScheduledDays;
+                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledTimeZone = scheduledRow.ScheduledTimeZone;
+                        AlertsNotifications.sharedData.SchList[AlertsNotifications.ScheduledSelectedIndex].ScheduledTime = scheduledRow.ScheduledTime;
                         // ItemsSource is cleared first because assigning the same list instance
                         // again would not make the grid reload the edited row.
                         AlertsNotifications.UI_Instance.dxg_ScheduleList.ItemsSource = null;

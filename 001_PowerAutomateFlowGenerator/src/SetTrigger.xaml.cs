@@ -62,7 +62,7 @@ namespace PowerAutomateFlowGenerator
             DateTime currentTime = DateTime.Now;
             TimeSpan endTime = TimeSpan.Zero;
             TimeSpan startTime;
-            TimeSpan maxTimetime = new TimeSpan(23,30,0);
+            TimeSpan maxTime = new TimeSpan(23,30,0);
             // For example, at 14:10 the first start slot is 14:30, and at 14:40 it is 15:00.
             if (startDate.Date == currentTime.Date)
             {
@@ -92,7 +92,7 @@ namespace PowerAutomateFlowGenerator
             startTimecmb.Items.Clear();
             endTimecmb.Items.Clear();
 
-            while (endTime <= maxTimetime)
+            while (endTime <= maxTime)
             {
                 // Start slots sit on the same half-hour grid as end slots, so each start value is
                 // added when the end loop reaches it.

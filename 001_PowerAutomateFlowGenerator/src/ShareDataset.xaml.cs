@@ -24,7 +24,7 @@ namespace PowerAutomateFlowGenerator
         /// Set only by Cancel, so callers can tell an explicit cancel apart from closing the
         /// window.
         /// </summary>
-        public bool isDialogcl = false;
+        public bool isDialogCancelled = false;
         public string EmailID { get; set; }
         public string Principal_type { get; set; }
         public string UserAccess { get; set; }
@@ -132,7 +132,7 @@ namespace PowerAutomateFlowGenerator
 
         private void CnclButton_Click(object sender, RoutedEventArgs e)
         {
-            isDialogcl = true;
+            isDialogCancelled = true;
             this.Close();
         }
 

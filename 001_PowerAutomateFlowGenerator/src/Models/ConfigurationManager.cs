@@ -249,14 +249,14 @@ namespace PowerAutomateFlowGenerator.Models
                 // Store the data in a json file
                 string strClientName = LoginMain.usersDetails.FirstName + " " + LoginMain.usersDetails.LastName;
 
-                string creDentialFolder = Path.Combine(AlertsNotifications.rootFolderPath, "Credentials");
-                string folderpath = Path.Combine(creDentialFolder, strClientName);
+                string credentialFolder = Path.Combine(AlertsNotifications.rootFolderPath, "Credentials");
+                string folderpath = Path.Combine(credentialFolder, strClientName);
 
                 string filePath = Path.Combine(folderpath, strClientName + ".json");
 
-                if (!Directory.Exists(creDentialFolder))
+                if (!Directory.Exists(credentialFolder))
                 {
-                    Directory.CreateDirectory(creDentialFolder);
+                    Directory.CreateDirectory(credentialFolder);
                 }
 
                 if (!Directory.Exists(folderpath))
