@@ -456,9 +456,9 @@ namespace PowerAutomateFlowGenerator
                                 refreshStatuses.Add(new DatasetRefreshStatus { DatasetId = dataset.DatasetID, DatasetName = dataset.DatasetName, ResponseStatus = "Refresh request sent" });
                             }
 
-                            string schedulerNamevalidation = "Refresh Details";
-                            string schedulerNamevalidation2 = "Consolidate Report";
-                            await SendEmail_Common(group.Key, schedulerNamevalidation, schedulerNamevalidation2, emailBodyContentBuilder_BulkRefresh);
+                            string emailHeader = "Refresh Details";
+                            string emailSubject = "Consolidate Report";
+                            await SendEmail_Common(group.Key, emailHeader, emailSubject, emailBodyContentBuilder_BulkRefresh);
                             // ClearAll runs after each owner's email and before the next group
                             // starts.
                             ClearAll();

@@ -393,17 +393,17 @@ namespace PowerAutomateFlowGenerator
                     thresholdBindings.Clear();
                     clearRefreshThreshold.Clear();
                     string APIcall = null;
-                    string selectedWorkspaceName2 = (string)conf_cmbWorkspace.SelectedItem;
+                    string selectedWorkspaceName = (string)conf_cmbWorkspace.SelectedItem;
                     // The combo box lists the dictionary's values (names), so the ID is looked up
                     // again by name. With duplicate names, the first match wins.
-                    string selectedWorkspaceID2 = AlertsNotifications.uniqueWorkspaces.FirstOrDefault(x => x.Value == selectedWorkspaceName2).Key;
+                    string selectedWorkspaceID = AlertsNotifications.uniqueWorkspaces.FirstOrDefault(x => x.Value == selectedWorkspaceName).Key;
 
 
                     UI_Instance.Config_loadingscreen.IsSplashScreenShown = true;
                     dataGrid.ItemsSource = null;
 
                     string accesstoken = AlertsNotifications.accessToken.ToString();
-                    string apiurl = $"https://api.powerbi.com/v1.0/myorg/groups/" + selectedWorkspaceID2 + "/users";
+                    string apiurl = $"https://api.powerbi.com/v1.0/myorg/groups/" + selectedWorkspaceID + "/users";
                     var httpClient = new HttpClient
                     {
                         DefaultRequestHeaders = { { "Authorization", "Bearer " + accesstoken } }
@@ -438,19 +438,19 @@ namespace PowerAutomateFlowGenerator
 
                         if (matchingUsers.Count == 0)
                         {
-                            System.Windows.MessageBox.Show(" You don't have access for this " + selectedWorkspaceName2 + " Workspace ");
+                            System.Windows.MessageBox.Show(" You don't have access for this " + selectedWorkspaceName + " Workspace ");
                             UI_Instance.Config_loadingscreen.IsSplashScreenShown = false;
                             return;
                         }
                         // With no workspace ID, the request goes to "My workspace" datasets
                         // instead of a group.
-                        if (selectedWorkspaceID2 == null || selectedWorkspaceID2 == String.Empty)
+                        if (selectedWorkspaceID == null || selectedWorkspaceID == String.Empty)
                         {
                             APIcall = $"https://api.powerbi.com/v1.0/myorg/datasets";
                         }
                         else
                         {
-                            APIcall = $"https://api.powerbi.com/v1.0/myorg/groups/" + selectedWorkspaceID2 + "/datasets";
+                            APIcall = $"https://api.powerbi.com/v1.0/myorg/groups/" + selectedWorkspaceID + "/datasets";
                         }
 
                         var datasetsHttpClient = new HttpClient
